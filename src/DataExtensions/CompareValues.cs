@@ -1,12 +1,8 @@
-using NMAVAIL;
 using NMDB;
 using System.Security.Principal;
 using CALVENEX.RS.Extensions.Utilities;
 using CALVENEX.RS.Extensions.DataExtensions;
 using Microsoft.ReportingServices.Interfaces;
-using NMSB;
-using Microsoft.SqlServer.Management.Smo;
-using NMISAPI;
 
 namespace CALVENEX.RS.Extensions.DataExtensions
 {

@@ -11,7 +11,7 @@ using CALVENEX.RS.Extensions;
 
 namespace CALVENEX.RS.Extensions.DataExtensions
 {
-    public partial class DsDataReader : IDataReader
+    public partial class DsDataReader : Microsoft.ReportingServices.DataProcessing.IDataReader
     {
         #region Internal Methodes
         #region standard methods

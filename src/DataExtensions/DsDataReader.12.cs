@@ -2,8 +2,6 @@ using System;
 using Microsoft.ReportingServices.DataProcessing;
 using System.Data;
 using NMDB;
-using NMSB;
-using NMClientProtocol;
 
 namespace CALVENEX.RS.Extensions.DataExtensions
 {

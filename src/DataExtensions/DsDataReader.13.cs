@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Microsoft.ReportingServices.DataProcessing;
 using System.Collections;
-using System.Data.SqlClient;
-using System.Data.OleDb;
 using NMDB;
-using NMDB.Config;
 using RT.WMDL;
 
 namespace CALVENEX.RS.Extensions.DataExtensions

@@ -2,14 +2,11 @@ using System;
 using System.Data;
 using System.Collections;
 using System.Collections.Generic;
-using CTypes;
 using NMRCBase;
 using NMDB;
 
 using Microsoft.ReportingServices.DataProcessing;
 
-using CALVENEX.RS.Extensions.Common;
-using NMAVAIL;
 using WMDL = RT.WMDL;
 
 namespace CALVENEX.RS.Extensions.DataExtensions

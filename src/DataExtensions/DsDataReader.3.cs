@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using CALVENEX.RS.Common.Common;
 using NMDB;
 using NMDatabaseInformationExtension;
 

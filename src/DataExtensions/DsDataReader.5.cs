@@ -5,19 +5,13 @@ using System.Data;
 
 using Microsoft.ReportingServices.DataProcessing;
 
-using NMDBNET;
-using PollDB.Net;
 using RT.WMCL;
-using RT.WMCL.CoreEx;
-using RT.WMCL.CoreEx.nmdb;
-using RT.WMCL.CoreEx.nmavail;
-using RT.WMCL.CoreEx.pollserver;
 
 using NMRCBase;
 
 namespace CALVENEX.RS.Extensions.DataExtensions
 {
-    public partial class DsDataReader : IDataReader
+    public partial class DsDataReader : Microsoft.ReportingServices.DataProcessing.IDataReader
     {
         /// <summary>
         /// compute the additive value for nodes/pollitems

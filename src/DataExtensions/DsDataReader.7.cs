@@ -6,13 +6,7 @@ using Microsoft.ReportingServices.DataProcessing;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
 	
-using NMPERF20;
 using NMDB;
-using NMSB;
-using NMCL;
-using NMAVAIL;
-using SLA;
-using CALVENEXLib;
 
 
 

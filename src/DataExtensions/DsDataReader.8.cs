@@ -5,12 +5,7 @@ using System.Collections.Generic;
 using Microsoft.ReportingServices.DataProcessing;
 using Microsoft.ReportingServices.Interfaces;
 
-using WMCL;
-using WMDL20;
-using NMAVAIL;
 using NMDB;
-using NMsb;
-using MshipV1r1;
 
 namespace CALVENEX.RS.Extensions.DataExtensions
 {

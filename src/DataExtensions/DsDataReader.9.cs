@@ -6,8 +6,6 @@ using System.Data;
 using Microsoft.ReportingServices.DataProcessing;
 
 using NMDB;
-using NMRCBase.Config;
-using NMWMSettings;
 
 namespace CALVENEX.RS.Extensions.DataExtensions
 {

@@ -2,15 +2,10 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
 using Microsoft.ReportingServices.DataProcessing;
 using NMDB;
 using System.Collections.Generic;
 using System.Threading;
-using Microsoft.SqlServer.Management.Smo.Agent;
-using NMCL;
-using CALVENEX.Report.CustomReportDataModels;
-using PollServer;
 using CALVENEX.RS.Extensions.DataExtensions;
 
 namespace CALVENEX.RS.Extensions.DataExtensions

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 
 using NMDB;
-using NMSB;
 
 using CALVENEX.RS.Extensions.Resources;
 

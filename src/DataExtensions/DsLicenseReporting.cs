@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using NMDB;
-using NMSB;
 
 using CALVENEX.RS.Extensions.Resources;
 
