@@ -81,7 +81,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 {
                     nodeId = System.Convert.ToInt32(idList);
                 }
-                CALVENEX.RS.Extensions.Nodes.Node calvenexNode = CALVENEX.RS.Extensions.Nodes.Node.getNode(srv, (int)nodeId);
+                Node calvenexNode = Node.getNode(srv, (int)nodeId);
 
                 m_dataRow = m_datatable.NewRow();
                 m_dataRow["P_ID"] = calvenexNode.Id;
