@@ -578,6 +578,30 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             this.m_ie = this.m_datatable.Rows.GetEnumerator();
         }
 
+        /// <summary>
+        /// Health definition from the run parameter healthDefinition; "LA" selects the nodestatus-LAI path.
+        /// </summary>
+        private String healthDefinition = "";
+
+        /// <summary>
+        /// Current severity of one object (the caller asks for poll MOs by poll id), read from its
+        /// "NM.Severity" property in the poll shared buffer; NA when there is none.
+        /// </summary>
+        private SEVERITY getSeverityForSingleWho(Int32 whoType, Int32 whoId)
+        {
+            AttrGetFilter getFilter = new AttrGetFilter();
+            getFilter.ObjectType = (int)ObjectType.POLLMO;
+            getFilter.Props((Int32)NM.pollmo.POLLID, DsDBConstants.NM_PROP_SEVERITY);
+            AttrCndFilter cndFilter = new AttrCndFilter();
+            cndFilter[(Int32)NM.pollmo.POLLID].eq(whoId);
+            AttrVector vWho = SharedBufferFactory.connect(this.srv, "SharedBufferServerPoll").get_objects(0, getFilter, cndFilter);
+            if (vWho.size() > 0 && ((AttrObject)vWho[0])[DsDBConstants.NM_PROP_SEVERITY] != null)
+            {
+                return (SEVERITY)(int)((AttrObject)vWho[0])[DsDBConstants.NM_PROP_SEVERITY];
+            }
+            return SEVERITY.NA;
+        }
+
         private void GetHealthDetail()
         {
             // healthIdList and nodenamePercentages are static, so they are shared by every reader
@@ -615,6 +639,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             Boolean inclLinkAvail;
             this.getRunParameter("dispLinkAvailinAvail", out sParamt, this.pParamList);
             Boolean.TryParse(sParamt, out inclLinkAvail);
+            this.getRunParameter("healthDefinition", out this.healthDefinition, this.pParamList);
             
             this.sev2Val = new Dictionary<SEVERITY, double>();
             // With the "WP" mapping, each severity's health value is 100 minus its configured

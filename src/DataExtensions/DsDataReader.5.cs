@@ -265,6 +265,50 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         }
 
         /// <summary>
+        /// Health of a node from 0 to 1 when no poll item computed it: the port, CPU, memory and
+        /// response-time slots (percentages, higher is worse) with the weights computeHealthFactor
+        /// gives them, plus the node's availability over the report time with weightAvailability.
+        /// </summary>
+        private double computeHealthFactorNode(int nodeId, double[] slots) {
+            double[] weights = new double[4] { this.weightInterface, this.weightCPU, this.weightMemory, this.weightResponsetime };
+            NMDB.CSlmAvail PAvail = null;
+            availInit(ref PAvail);
+            PAvail.CalcAvail(StartTimeUtc, EndTimeUtc, (int)NMDB.AVOT.AVOT_NODE, nodeId);
+            double health = this.weightAvailability * PAvail.GetPercentage((int)NMDB.AVOT.AVOT_NODE, nodeId);
+            for (int l = 0; l < weights.Length; l++) {
+                // A slot that could not be computed (NaN) counts as no load.
+                double load = double.IsNaN(slots[l]) ? 0 : Math.Min(100, Math.Max(0, slots[l]));
+                health += weights[l] * (1 - 0.01 * load);
+            }
+            return health;
+        }
+
+        /// <summary>
+        /// Health poll items of each node as "pollId;queryId," entries, the form computeHealthFactor
+        /// records and GetPropertyDataSetSingle reads; the port group (13312) only with inclLinkAvail.
+        /// </summary>
+        private IDictionary<int, string> getHealthpollIdlistByNodeId(bool inclLinkAvail, NMDB.AttrVector nodeIds) {
+            IDictionary<int, string> pollIdlistByNodeId = new Dictionary<int, string>();
+            foreach (int nodeId in nodeIds) {
+                string pollIdList = "";
+                foreach (string group in this.getHealthIdentListbyNodeId(nodeId).Split(',')) {
+                    string[] ids = group.Split(';');
+                    int queryId = Convert.ToInt32(ids[0]);
+                    if (queryId == 0 || (queryId == 13312 && !inclLinkAvail)) {
+                        continue;
+                    }
+                    for (int k = 1; k < ids.Length; k++) {
+                        if (Convert.ToInt32(ids[k]) != 0) {
+                            pollIdList += ids[k] + ";" + queryId + ",";
+                        }
+                    }
+                }
+                pollIdlistByNodeId[nodeId] = pollIdList;
+            }
+            return pollIdlistByNodeId;
+        }
+
+        /// <summary>
         /// Builds a comma list of "pollId;…" entries for the property view. It returns "0;0" when
         /// nothing matched, so callers always receive at least one entry.
         /// </summary>
@@ -562,8 +606,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             return latest >= tmp ? latest : tmp;
         }
 
-        // used for port and poll availability
-        private void addHealthDetailPollItem(NMDB.CSlmAvail PAvail, string sName, string sDescr, string sContact,
+        // used for port and poll availability; returns how many poll items of the node have added
+        // their average to the health slot so far, the divisor that makes that slot a percentage
+        private double addHealthDetailPollItem(NMDB.CSlmAvail PAvail, string sName, string sDescr, string sContact,
                                  string sLocation, double dSAvail, int iNodeId, int iPollId,
                                  string sPollTitle, int iWeight) {
             double fPav = PAvail.GetPercentage((int)NMDB.AVOT.AVOT_POLLITEM, iPollId);
@@ -665,8 +710,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // Each poll item adds its own average, so slot 4 accumulates across the poll items
                 // of the node.
                 nodenamePercentages[sName][4] += pollItemPercentageSum/countVal;
+                healthItemCountByName[sName] = (healthItemCountByName.ContainsKey(sName) ? healthItemCountByName[sName] : 0) + 1;
             }
+            return healthItemCountByName.ContainsKey(sName) ? healthItemCountByName[sName] : 0;
         }
+
+        private IDictionary<string, double> healthItemCountByName = new Dictionary<string, double>();
 
         // used for nodes
         private void addHealthDetailNode(NMDB.CSlmAvail PAvail, string sName, string sDescr, string sContact,

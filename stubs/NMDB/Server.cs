@@ -173,7 +173,7 @@ namespace NMDB
 			Condition = condition;
 		}
 
-		public SharedObjectIndex create_ObjectIndex(int prop, SORT direction, NATIVE.SORT native)
+		public SharedObjectIndex create_ObjectIndex(int prop, SORT direction = SORT.ASC, NATIVE.SORT native = NATIVE.SORT.ENABLED)
 		{
 			SharedObjectIndex index = new SharedObjectIndex(this);
 			index.push_sort(prop, direction, native);
