@@ -22,13 +22,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         {
             get
             {
-                // An unknown name gives IndexOf -1, and indexing with -1 throws
-                // ArgumentOutOfRangeException.
-                return this[this.IndexOf(index)];
+                // The parameter is found as GetByName finds it. An unknown name gives IndexOf -1,
+                // and indexing with -1 throws ArgumentOutOfRangeException.
+                return this[this.IndexOf(GetByName(index))];
             }
             set
             {
-                this[this.IndexOf(index)] = value;
+                this[this.IndexOf(GetByName(index))] = value;
             }
         }
 
