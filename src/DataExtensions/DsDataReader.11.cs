@@ -559,11 +559,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         bFound = false;
                         foreach (AttrObject o2 in compressedresults)
                         {
-                            // A row is merged only when its input and output interfaces are equal
-                            // and match the input interface of a row already kept; every other row
+                            // A row is merged into the kept row of the reverse pair (its input is the
+                            // kept row's output and its output the kept row's input); every other row
                             // is kept as its own interface pair.
                             if ((Int32)o2[(int)NsAttributes.NF_INPUT_INT] == (Int32)o1[(int)NsAttributes.NF_OUTPUT_INT] &&
-                                (Int32)o2[(int)NsAttributes.NF_INPUT_INT] == (Int32)o1[(int)NsAttributes.NF_INPUT_INT])
+                                (Int32)o2[(int)NsAttributes.NF_OUTPUT_INT] == (Int32)o1[(int)NsAttributes.NF_INPUT_INT])
                             {
                                 //octets input = octets OUT from before !
                                 //octets output = octets OUT from  input before!
@@ -809,10 +809,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             if ((Int32)o2[(int)NsAttributes.NF_INPUT_INT] == (Int32)o1[(int)NsAttributes.NF_OUTPUT_INT])
                             {
                                 bFound = true;
-                                iOctetsIn = (Int64)o2[(int)NsAttributes.NF_OCTETS_IN];
-                                iOctetsOut = (Int64)o2[(int)NsAttributes.NF_OCTETS_OUT];
-                                iFinalOctetsIn = (Int64)o1[(int)NsAttributes.NF_OCTETS_IN];
-                                iFinalOctetsOut = (Int64)o1[(int)NsAttributes.NF_OCTETS_OUT];
+                                iOctetsIn = (Int64)o1[(int)NsAttributes.NF_OCTETS_IN];
+                                iOctetsOut = (Int64)o1[(int)NsAttributes.NF_OCTETS_OUT];
+                                iFinalOctetsIn = (Int64)o2[(int)NsAttributes.NF_OCTETS_IN];
+                                iFinalOctetsOut = (Int64)o2[(int)NsAttributes.NF_OCTETS_OUT];
                                 nRecCnt = (Int32)o1[(int)NsAttributes.NF_TIME];
                                 iFinalOctetsOut += iOctetsIn;
                                 o2[(int)NsAttributes.NF_OCTETS_OUT] = iFinalOctetsOut;

@@ -591,7 +591,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         if (bDailyCompress)
                         {
                             dtDateOnly2 = (DateTime)row[(PropIndex_t)AttrProp.eStartTimeUTC];
-                            dtDateOnly2 = dtDateOnly.Date;
+                            dtDateOnly2 = dtDateOnly2.Date;
 
                             if (dtDateOnly == dtDateOnly2)
                             {

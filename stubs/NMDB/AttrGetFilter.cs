@@ -20,6 +20,7 @@ namespace NMDB
 	public enum AGGR
 	{
 		SUM = 1,
+		/// <summary>Summed like SUM: the code treats it as the group's total (see Query.Aggregate).</summary>
 		MX = 2
 	}
 

@@ -67,7 +67,12 @@ namespace NMDB
 			return vector;
 		}
 
-		/// <summary>Groups rows on the (AGGR)10 properties; AGGR.SUM adds a property up, AGGR.MX takes its maximum.</summary>
+		/// <summary>
+		/// Groups rows on the (AGGR)10 properties; a group row holds the keys and the aggregated properties. AGGR.SUM
+		/// and AGGR.MX both add a property up, keeping its type (Int64 stays Int64): the netflow reports take MX as
+		/// the group's total ("pre sum octets", DsDataReader.11.cs), add and subtract these totals and divide them
+		/// by the router's summed seconds.
+		/// </summary>
 		private static List<AttrObject> Aggregate(List<AttrObject> rows, AttrGetFilter filter)
 		{
 			if (filter.Aggregation.Count == 0)
@@ -87,7 +92,7 @@ namespace NMDB
 				foreach (KeyValuePair<int, int> aggr in filter.Aggregation.Where(a => a.Value != AttrGetFilter.GroupKey))
 				{
 					List<object> values = group.Select(r => r.Get(aggr.Key)).Where(v => v != null).ToList();
-					row.Set(aggr.Key, aggr.Value == (int)AGGR.SUM ? Sum(values) : values.OrderBy(v => v, Comparer<object>.Create(Values.Compare)).LastOrDefault());
+					row.Set(aggr.Key, Sum(values));
 				}
 				result.Add(row);
 			}
