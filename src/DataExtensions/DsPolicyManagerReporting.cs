@@ -609,7 +609,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     dataReader.m_dataRow = dataReader.m_datatable.NewRow();
 
                     dataReader.m_dataRow["Name"] = (string)attr[(int)ObjectProps.NAME];
-                    dataReader.m_dataRow["Value"] = ((int)attr[(int)AttrProps.POLLSERVER_TEMPLATE_POLL_LIMIT]).ToString ();
+                    dataReader.m_dataRow["Value"] = ((int)attr[(int)attr[(int)ObjectProps.CLASSID] == (int)_classIds.SERVER_GLOBAL_INT ? (int)AttrProps.POLLSERVER_LOGICALMO_LIMIT : (int)AttrProps.POLLSERVER_TEMPLATE_POLL_LIMIT]).ToString ();
                     dataReader.m_dataRow["Type"] = "Policy Configuration";
 
                     dataReader.m_datatable.Rows.Add(dataReader.m_dataRow);
@@ -777,7 +777,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             {
                 NMClass tmpNmClass = new NMClass();
                 tmpNmClass.Id = (int)attr[(int)ObjectProps.ID];
-                tmpNmClass.Name = (string)attr[(int)ObjectProps.PARENT] + "/" + (string)attr[(int)ObjectProps.CLASSID];
+                tmpNmClass.Name = (string)attr[(int)ObjectProps.PARENT] + "/" + (string)attr[(int)ObjectProps.NAME];
                 nmClasses.Add(tmpNmClass);
             }
 

@@ -102,6 +102,9 @@ namespace NMDB
 		public AttrCondition range(object from, object to) { return Set("range", from, to); }
 		public AttrCondition contains(object value, params object[] more) { return Set("contains", value, more); }
 		public AttrCondition is_in(params object[] values) { return Set("in", (object)values); }
+
+		/// <summary>The object's property <paramref name="prop"/> is one of <paramref name="values"/> (the term's own property is not tested).</summary>
+		public AttrCondition is_in(int prop, object[] values) { return Set("propin", prop, values); }
 		public AttrCondition is_not_in(params object[] values) { return Set("notin", (object)values); }
 		public AttrCondition match(string pattern) { return Set("match", pattern); }
 		public AttrCondition regex_match(string pattern) { return Set("regex", pattern); }
@@ -126,9 +129,9 @@ namespace NMDB
 			switch (Kind)
 			{
 				case "eq":
-					return IsSet(Args[0]) ? Values.Flatten(Args[0]).Any(a => Values.Equals(value, a)) : Values.Equals(value, Args[0]);
+					return IsSet(Args[0]) ? Values.Flatten(Args[0]).Any(a => Values.Equals(value, a)) : Same(value, Args[0]);
 				case "neq":
-					return IsSet(Args[0]) ? !Values.Flatten(Args[0]).Any(a => Values.Equals(value, a)) : !Values.Equals(value, Args[0]);
+					return IsSet(Args[0]) ? !Values.Flatten(Args[0]).Any(a => Values.Equals(value, a)) : !Same(value, Args[0]);
 				case "ge":
 					return value != null && Values.Compare(value, Args[0]) >= 0;
 				case "ls":
@@ -140,6 +143,8 @@ namespace NMDB
 					return value is AttrVector v && Values.Flatten(v).Any(x => wanted.Any(w => Values.Equals(x, w)));
 				case "in":
 					return Values.Flatten(Args[0]).Any(a => Values.Equals(value, a));
+				case "propin":
+					return Values.Flatten(Args[1]).Any(a => Values.Equals(o.Get(Args[0]), a));
 				case "notin":
 					return !Values.Flatten(Args[0]).Any(a => Values.Equals(value, a));
 				case "match":
@@ -149,6 +154,22 @@ namespace NMDB
 					return value != null && Regex.IsMatch(value.ToString(), (string)Args[0]);
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// Equality of a property value and a condition value. The server converts the condition value to the
+		/// property's type, so a number compares equal to the text of that number ("5" to 5).
+		/// </summary>
+		private static bool Same(object value, object arg)
+		{
+			string text = arg as string ?? value as string;
+			object other = arg is string ? value : arg;
+			if (text != null && (other is int || other is long || other is double)
+				&& double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number))
+			{
+				return Convert.ToDouble(other) == number;
+			}
+			return Values.Equals(value, arg);
 		}
 
 		private static bool IsSet(object arg)

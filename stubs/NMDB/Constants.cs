@@ -27,7 +27,11 @@ namespace NMDB
 		public const string NM_PROP_OWNER = "NM.Owner";
 		public const string NM_PROP_SEVERITY = "NM.Severity";
 		public const string NM_PROP_TYPE = "NM.Type";
-		public const string NM_PROP_EVENT_STATUS = "NM.Event.Status";
+		/// <summary>
+		/// The status code of an event (an int), which the event query filters on; the status text that the
+		/// events report shows is the string property "NM.Event.Status" (DsDBConstants.NM_PROP_EVENT_STATUS).
+		/// </summary>
+		public const string NM_PROP_EVENT_STATUS = "NM.Event.Status.Code";
 		public const string NM_PROP_PROPERTY_VALUE = "NM.Property.Value";
 		public const string NM_PROP_RAW_VALUE = "NM.Raw.Value";
 		public const string MSG_PROP_MO_CLASS_ID = "MSG.MO.Class.ID";
@@ -108,9 +112,17 @@ namespace NMDB
 	{
 	}
 
-	/// <summary>Object type of a change-history query; the code only casts numbers to it.</summary>
+	/// <summary>
+	/// Kind of object in the change history (property 1832 of an entry, the kind a history query is for). The
+	/// code casts numbers to it and prints the member name; 1 groups and 2 nodes are the run parameter obj_type's
+	/// values (getInventoryCaption), 0 stands for any kind in a filter.
+	/// </summary>
 	public enum SB_CHANGE_HIST_OBJ_TYPE
 	{
+		All = 0,
+		Group = 1,
+		Node = 2,
+		ManagedObject = 3
 	}
 
 	/// <summary>A duration value; the code stores (DURATION)0 as an archive-view parameter.</summary>

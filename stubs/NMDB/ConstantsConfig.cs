@@ -54,14 +54,22 @@ namespace NMDB
 		TEMPLATE = 2
 	}
 
-	/// <summary>State of a poll configuration; the code only casts numbers to it and prints the name.</summary>
+	/// <summary>
+	/// State of a poll configuration (PollConfAttr.STATUS); the templates report prints the name in lower case.
+	/// 1 and 2 are the states that PollServer.getPolicyInfo counts as active and exceeded.
+	/// </summary>
 	public enum PollStatus
 	{
+		INACTIVE = 0,
+		ACTIVE = 1,
+		EXCEEDED = 2
 	}
 
-	/// <summary>Value of the global setting 1; the code only casts numbers to it and prints the name.</summary>
+	/// <summary>Value of the global setting 1 (the availability check of polling); the settings report prints the name.</summary>
 	public enum AV
 	{
+		PING = 1,
+		SNMP = 2
 	}
 
 	/// <summary>Ids of global integer settings (the settings report reads ids 1, 18 to 24 and 26 by number).</summary>

@@ -145,6 +145,10 @@ namespace NMDB
 			{
 				return new AttrBin(Convert.FromBase64String(v.GetString()));
 			}
+			if (e.TryGetProperty("$dbnull", out v))
+			{
+				return DBNull.Value;
+			}
 			return null;
 		}
 	}
