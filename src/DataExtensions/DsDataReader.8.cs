@@ -836,15 +836,15 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         foreach (AttrObject item in nodePropertyList)
                         {
                             v_propdef_ref = System.Convert.ToString(item[261]);
-                            if (idlist_strv.find(v_class_id + ";" + v_propdef_ref) > 0)
+                            if (idlist_strv.find(v_class_id + ";" + v_propdef_ref) > -1)
                             {
                                 single_returen_list = single_returen_list + v_propdef_ref + ";";
                             }
                         }
                         //Special cases (availability and response time elements)
-                        if (System.Convert.ToBoolean(pAttrObject[1596]) && idlist_strv.find(v_class_id + ";4711") > 0)
+                        if (System.Convert.ToBoolean(pAttrObject[1596]) && idlist_strv.find(v_class_id + ";4711") > -1)
                             single_returen_list += "4711;";
-                        if (System.Convert.ToBoolean(pAttrObject[1597]) && idlist_strv.find(v_class_id + ";1597") > 0)
+                        if (System.Convert.ToBoolean(pAttrObject[1597]) && idlist_strv.find(v_class_id + ";1597") > -1)
                             single_returen_list += "1597;";
                         if (single_returen_list.Length > headerlength)
                         {
@@ -969,9 +969,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     
                     if (historyIds.find(propdefref) > -1)
                     {
-                        // Always true here, so every property's values are limited to
-                        // 0..maxPercentageValue whatever its unit.
-                        bool is1Percentage = true;
+                        // As in GetPropertyDataSetSingle, only a "%" property is limited to
+                        // 0..maxPercentageValue; HISTORY runs before the unit map is built.
+                        AssignStaticPropertyId2Unit();
+                        setMappedUnitsByPollref(pollref);
+                        bool is1Percentage = propIds2Units.ContainsKey(propdefref) && propIds2Units[propdefref] == "%";
 
                         int aggrMode;
                         AttrVector pArchSeriesUtil = getArchiveSeries(pollref, propdefref, out aggrMode, true);

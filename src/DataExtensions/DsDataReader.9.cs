@@ -468,9 +468,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                   {
                     bool firstOut = true;
                     int sequence = 0;
+                    int position = -1;
                     foreach (AttrObject aobj_item in seqResult)
                     {
 
+                      position++;
                       if (aobj_item[aggregateMode] != null && aobj_item[aggregateMode].GetType().IsValueType)
                       {
                         double seqValue = (double)aobj_item[aggregateMode];
@@ -541,9 +543,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                               // entry, as the gap between OLE dates times 86400 seconds. For
                               // example, samples 0.0035 days apart give about 302 seconds. The
                               // last sample has no successor and keeps 0.
-                              if (sequence < seqResult.size() - 1)
+                              if (position < seqResult.size() - 1)
                               {
-                                AttrObject aobj_item2 = (AttrObject)seqResult[sequence + 1];
+                                AttrObject aobj_item2 = (AttrObject)seqResult[position + 1];
                                 violationInt = 24 * 3600 * (((System.DateTime)aobj_item2[DataArchiveObject._TIMESTAMP]).ToOADate() - ((System.DateTime)aobj_item[DataArchiveObject._TIMESTAMP]).ToOADate());
                               }
 
