@@ -710,8 +710,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                 oNodeInfo = (AttrObject)oGNode[(int)NMDB.PROPT.pt_device];
                 var sDescription = (String)oNodeInfo[(int)NMDB.PROPT.pt_descr];
-                var sLocation = (String)oNodeInfo[(int)NMDB.PROPT.pt_contact];
-                var sContact = (String)oNodeInfo[(int)NMDB.PROPT.pt_location];
+                var sLocation = (String)oNodeInfo[(int)NMDB.PROPT.pt_location];
+                var sContact = (String)oNodeInfo[(int)NMDB.PROPT.pt_contact];
                 var vecHits = new AttrVector();
 
                 // The node's percentage is calculated before GetIds(3), which depends on this

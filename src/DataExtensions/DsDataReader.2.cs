@@ -191,12 +191,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 for (int iSpan = 0; iSpan < monthSpan; iSpan++)
                 {
                     // Only the first period keeps the original start day. Later periods start
-                    // StartTimeLocal.AddMonths(i), so a start of 15 Jan gives 15 Feb and 15 Mar,
-                    // not the first of the month.
-                    DateTime monthStartDate = StartTimeLocal.AddMonths(iSpan);
+                    // on the first of their month, so a start of 15 Jan gives 1 Feb and 1 Mar.
+                    DateTime monthStartDate = iSpan == 0 ? StartTimeLocal : new DateTime(StartTimeLocal.Year, StartTimeLocal.Month, 1).AddMonths(iSpan);
                     // Each period ends at the first of the following month, so the first period
-                    // runs 15 Jan to 1 Feb while the later ones overlap that boundary by their
-                    // start day.
+                    // runs 15 Jan to 1 Feb and the later ones cover whole months.
                     DateTime monthEndDate = new DateTime(monthStartDate.Year, monthStartDate.Month, 1).AddMonths(1);
 
                     GroupingPeriod oPeriod = new GroupingPeriod()

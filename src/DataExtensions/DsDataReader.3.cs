@@ -195,10 +195,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             {
                 slmgroupid = slmGrPid;
                 getSLMDetailAVObject(Slm, durationtype, slmgroupid, 0, slmTypeIDs, slmRuleIDs, true);
-                // getSLMDetailAVObject is called twice with the same arguments, so every rule row
-                // for the group itself appears twice in the table; removing one call halves those
-                // rows.
-                getSLMDetailAVObject(Slm, durationtype, slmgroupid, 0, slmTypeIDs, slmRuleIDs, true);
                 if (dispbvs == 1)
                 {
                     AttrVector nodeids = getNodeIdsbyGroupID(slmgroupid);
@@ -789,7 +785,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     // that order.
                     DsDataReader.nodenamePercentages[title] = new double[] { 0, 0, 0, 0, 0, 0 };
                     // Ist verfuegbarkeit fuer die node aus und node unverfuegbar -> Datensatz ueberspringen
-                    if(inclLinkAvail == false && percentage < 50)
+                    if(inclLinkAvail == false && percentage < 0.5)
                         continue;
                     addHealthDetailNode(slm, title, htmlDescr, htmlContact, htmlLocation, percentage, (int)avDev[(Int32)NM.devices.ID], (int)avDev[(Int32)NM.devices.DELETED]);
                 }

@@ -17,12 +17,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         /// compute the additive value for nodes/pollitems
         /// </summary>
         private void computeHealthFactor(int nodeId, string sName, string sIdentList) {
-            // The map records which poll items fed each node's score. Dictionary.Add throws if the
-            // same nodeId is computed twice on this reader.
+            // The map records which poll items fed each node's score; it replaces the node's entry
+            // of the overview list, which holds every node id.
             if (this.healthPollidlistByNodeid == null) {
                 this.healthPollidlistByNodeid = new Dictionary<int, string>();
             }
-            this.healthPollidlistByNodeid.Add(nodeId, "");
+            this.healthPollidlistByNodeid[nodeId] = "";
 
             // sIdentList holds comma-separated groups of the form "queryId;pollId;pollId…". The
             // group's position l selects its weight, and l == 3 is scored as response time.
@@ -181,8 +181,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 while (++iCurSampleIdx < sortList.Count);
                             } else {
                                 // A sample earlier than the current grid point is skipped.
-                                // sampleIdx advances so the value read below stays paired with a
-                                // later sample.
                                 sampleIdx = idxReset++;
                                 continue;
                             }
@@ -191,10 +189,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                         double doubleVal = 0;
 
-                        // The value is read from iSample[sampleIdx] at column loopCount, as
-                        // returned by getArchiveSeries, not from the loop variable.
+                        // The value is read from the current sample at column loopCount, as
+                        // returned by getArchiveSeries.
                         if (iSample.Count > sampleIdx) {
-                            NMDB.AttrObject s = (NMDB.AttrObject)iSample[sampleIdx];
+                            NMDB.AttrObject s = sample;
                             doubleVal = (double)s[loopCount];
 
                             myValueCountSumSeries++;

@@ -50,6 +50,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // The ids come from the first broad CalcAvail. Each object is then recomputed on its
             // own before its states are read.
             AttrVector AVInGrpIndx = CAVAIL.GetIds(1);
+            AttrVector AVNodeIndx = CAVAIL.GetIds(2);
+            AttrVector AVPollIndx = CAVAIL.GetIds(3);
 
             AttrGetFilter agF = new AttrGetFilter();
             AttrCndFilter acF = new AttrCndFilter();
@@ -94,7 +96,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
 
             // calc avail status of node
-            AVInGrpIndx = CAVAIL.GetIds(2);
+            AVInGrpIndx = AVNodeIndx;
 
             agF.clear();
             acF.clear();
@@ -139,7 +141,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     }
                 }
             }
-            AVInGrpIndx = CAVAIL.GetIds(3);
+            AVInGrpIndx = AVPollIndx;
 
             // Only the get filter is cleared. acF still holds the node condition, but the query
             // below does not use it.

@@ -50,7 +50,9 @@ namespace NMDB
 	{
 		NODE = 8192,
 		POLL = 8320,
-		POLLMO = 60801,
+		/// <summary>A poll's managed object as the health report reads it: the poll object itself in the poll shared
+		/// buffer (its ids are those of CSlmAvail's poll level), so the same type as POLL.</summary>
+		POLLMO = 8320,
 		POLLSTAT = 60802,
 		TAGDEF = 60803
 	}
