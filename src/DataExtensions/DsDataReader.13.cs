@@ -48,17 +48,17 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             {
                 this.dtStartUtc = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day, 0, 0, 0);
                 this.dtEndUtc = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day, 23, 59, 59);
-                // DayOfWeek counts Sunday as 0, so going back DayOfWeek + 6 days always lands on
-                // the Monday before last. Example: on Wednesday (3) the start moves back 9 days to
-                // the Monday of the previous week.
+                // DayOfWeek counts Sunday as 0, so (DayOfWeek + 6) % 7 days back is this week's
+                // Monday and seven more the Monday of the previous week. Example: on Wednesday (3)
+                // the start moves back 9 days, on Sunday (0) 13 days.
                 int iDayOfWeek = (int)this.dtStartUtc.DayOfWeek;
                 /*
-                 * Go back the day of week plus six days
+                 * Go back to this week's Monday, then one more week
                  * S = 0
                  * M = 1
                  * ...
                  */
-                this.dtStartUtc = this.dtStartUtc.AddDays(-iDayOfWeek - 6);
+                this.dtStartUtc = this.dtStartUtc.AddDays(-((iDayOfWeek + 6) % 7) - 7);
                 // The end is derived from the shifted start, not from today, so the frame is
                 // exactly seven days, Monday 00:00:00 to Sunday 23:59:59.
                 this.dtEndUtc = this.dtStartUtc.AddDays(+7);

@@ -502,7 +502,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             if (sReportType == "NI_STAT")
             {
-                GetReportData(5, 4);
+                GetReportData(4, 5);
             }
 
             if (sReportType == "NI_LIST")
