@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using CALVENEX.RS.Extensions.DataExtensions;
 using Microsoft.ReportingServices.DataProcessing;
 using Xunit;
@@ -17,12 +16,6 @@ namespace CALVENEX.RS.Extensions.Tests
 	/// </summary>
 	public class HistoryTests
 	{
-		public HistoryTests()
-		{
-			// The unit map is built once per process (AssignStaticPropertyId2Unit); each test starts as a new process would.
-			typeof(DsDataReader).GetField("propIds2Units", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		}
-
 		private static string Obj(int type, string buffer, string props)
 		{
 			return "{\"type\":" + type + (buffer == null ? "" : ",\"buffers\":[\"" + buffer + "\"]") + ",\"props\":{" + props + "}}";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using CALVENEX.RS.Extensions.DataExtensions;
 using Microsoft.ReportingServices.DataProcessing;
 using Xunit;
@@ -17,6 +18,9 @@ namespace CALVENEX.RS.Extensions.Tests
 			string path = Path.Combine(Path.GetTempPath(), "nmdb-test-" + Guid.NewGuid().ToString("N") + ".json");
 			File.WriteAllText(path, json);
 			Environment.SetEnvironmentVariable("NMDB_DATA", path);
+			// The unit map is built once per process from the data read first (AssignStaticPropertyId2Unit); each
+			// data file here stands for a new process.
+			typeof(DsDataReader).GetField("propIds2Units", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			try
 			{
 				DsConnectionWrapper connection = new DsConnectionWrapper();
