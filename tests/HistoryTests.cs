@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using CALVENEX.RS.Extensions.DataExtensions;
-using Microsoft.ReportingServices.DataProcessing;
 using Xunit;
 
 namespace CALVENEX.RS.Extensions.Tests
@@ -244,50 +241,12 @@ namespace CALVENEX.RS.Extensions.Tests
 		/// <summary>HISTORY takes its parameters typed, as Reporting Services passes them, and without "@".</summary>
 		private static List<Dictionary<string, object>> History(string json, object properties)
 		{
-			string path = Path.Combine(Path.GetTempPath(), "nmdb-history-" + Guid.NewGuid().ToString("N") + ".json");
-			File.WriteAllText(path, json);
-			Environment.SetEnvironmentVariable("NMDB_DATA", path);
-			try
+			Dictionary<string, object> values = new Dictionary<string, object>
 			{
-				DsConnectionWrapper connection = new DsConnectionWrapper();
-				connection.Open();
-				IDbCommand command = connection.CreateCommand();
-				Dictionary<string, object> values = new Dictionary<string, object>
-				{
-					{ "@REPORTTYPE", "HISTORY" }, { "starttime", new DateTime(2026, 3, 1) }, { "endtime", new DateTime(2026, 3, 2) },
-					{ "nodeGroupId", 50 }, { "moGroupIds", 60 }, { "properties", properties }, { "nodenamePattern", "rout" }, { "polltitlePattern", "" }
-				};
-				foreach (KeyValuePair<string, object> kv in values)
-				{
-					IDataParameter parameter = command.CreateParameter();
-					parameter.ParameterName = kv.Key;
-					if (kv.Value is object[] many)
-					{
-						((IDataMultiValueParameter)parameter).Values = many;
-					}
-					else
-					{
-						parameter.Value = kv.Value;
-					}
-					command.Parameters.Add(parameter);
-				}
-				IDataReader reader = command.ExecuteReader(CommandBehavior.SingleResult);
-				List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
-				while (reader.Read())
-				{
-					Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-					for (int i = 0; i < reader.FieldCount; i++)
-					{
-						row[reader.GetName(i)] = reader.GetValue(i);
-					}
-					rows.Add(row);
-				}
-				return rows;
-			}
-			finally
-			{
-				File.Delete(path);
-			}
+				{ "@REPORTTYPE", "HISTORY" }, { "starttime", new DateTime(2026, 3, 1) }, { "endtime", new DateTime(2026, 3, 2) },
+				{ "nodeGroupId", 50 }, { "moGroupIds", 60 }, { "properties", properties }, { "nodenamePattern", "rout" }, { "polltitlePattern", "" }
+			};
+			return ReportRunner.Run(json, values);
 		}
 
 		private static string HistoryData(string cpuSamples)

@@ -15,6 +15,18 @@ namespace CALVENEX.RS.Extensions.Tests
 	{
 		internal static List<Dictionary<string, object>> Run(string json, params string[] parameters)
 		{
+			List<KeyValuePair<string, object>> values = new List<KeyValuePair<string, object>>();
+			foreach (string p in parameters)
+			{
+				int eq = p.IndexOf('=');
+				values.Add(new KeyValuePair<string, object>(p.Substring(0, eq), p.Substring(eq + 1)));
+			}
+			return Run(json, values);
+		}
+
+		/// <summary>Typed parameters, as Reporting Services passes them; an object[] is a multi-value parameter.</summary>
+		internal static List<Dictionary<string, object>> Run(string json, IEnumerable<KeyValuePair<string, object>> parameters)
+		{
 			string path = Path.Combine(Path.GetTempPath(), "nmdb-test-" + Guid.NewGuid().ToString("N") + ".json");
 			File.WriteAllText(path, json);
 			Environment.SetEnvironmentVariable("NMDB_DATA", path);
@@ -26,12 +38,18 @@ namespace CALVENEX.RS.Extensions.Tests
 				DsConnectionWrapper connection = new DsConnectionWrapper();
 				connection.Open();
 				IDbCommand command = connection.CreateCommand();
-				foreach (string p in parameters)
+				foreach (KeyValuePair<string, object> kv in parameters)
 				{
-					int eq = p.IndexOf('=');
 					IDataParameter parameter = command.CreateParameter();
-					parameter.ParameterName = p.Substring(0, eq);
-					parameter.Value = p.Substring(eq + 1);
+					parameter.ParameterName = kv.Key;
+					if (kv.Value is object[] many)
+					{
+						((IDataMultiValueParameter)parameter).Values = many;
+					}
+					else
+					{
+						parameter.Value = kv.Value;
+					}
 					command.Parameters.Add(parameter);
 				}
 				IDataReader reader = command.ExecuteReader(CommandBehavior.SingleResult);
