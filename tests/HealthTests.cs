@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
+using static CALVENEX.RS.Extensions.Tests.ReportRunner;
 
 namespace CALVENEX.RS.Extensions.Tests
 {
@@ -18,11 +19,6 @@ namespace CALVENEX.RS.Extensions.Tests
 	/// </summary>
 	public class HealthTests
 	{
-		private static string Obj(int type, string buffer, string props)
-		{
-			return "{\"type\":" + type + (buffer == null ? "" : ",\"buffers\":[\"" + buffer + "\"]") + ",\"props\":{" + props + "}}";
-		}
-
 		private static string Date(string time)
 		{
 			return "{\"$date\":\"2026-11-30T" + time + "Z\"}";

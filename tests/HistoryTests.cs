@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using static CALVENEX.RS.Extensions.Tests.ReportRunner;
 
 namespace CALVENEX.RS.Extensions.Tests
 {
@@ -13,11 +14,6 @@ namespace CALVENEX.RS.Extensions.Tests
 	/// </summary>
 	public class HistoryTests
 	{
-		private static string Obj(int type, string buffer, string props)
-		{
-			return "{\"type\":" + type + (buffer == null ? "" : ",\"buffers\":[\"" + buffer + "\"]") + ",\"props\":{" + props + "}}";
-		}
-
 		private static string Poll(int id, int kind, string title, string mo, string props)
 		{
 			return Obj(8320, "SharedBufferServerPoll", "\"1\":" + id + ",\"262\":" + kind + ",\"1330\":\"" + title + "\",\"36969\":\"" + mo

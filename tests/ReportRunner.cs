@@ -13,6 +13,12 @@ namespace CALVENEX.RS.Extensions.Tests
 	/// <summary>Runs a report as Reporting Services does, on a data file that the test writes.</summary>
 	internal static class ReportRunner
 	{
+		/// <summary>One stored object of the data file: its type, its buffer (or none) and its properties.</summary>
+		internal static string Obj(int type, string buffer, string props)
+		{
+			return "{\"type\":" + type + (buffer == null ? "" : ",\"buffers\":[\"" + buffer + "\"]") + ",\"props\":{" + props + "}}";
+		}
+
 		internal static List<Dictionary<string, object>> Run(string json, params string[] parameters)
 		{
 			List<KeyValuePair<string, object>> values = new List<KeyValuePair<string, object>>();
