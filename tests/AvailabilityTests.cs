@@ -354,6 +354,8 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { "alpha", "beta", "beta eth0" }, Col(rows, "P_NAME"));
 			Assert.Equal(new object[] { "Nodes", "Nodes", "Managed Objects" }, Col(rows, "P_TYPE"));
 			Assert.Equal(new object[] { "Anna", "Berlin" }, new object[] { rows[0]["P_CONTACT"], rows[0]["P_LOCATION"] });
+			// No views: an empty table.
+			Assert.Empty(Run("HT_AVAILBUSDETAIL", Window(), Par("IDLIST", ""), Base()));
 		}
 
 		[Fact]
@@ -371,7 +373,7 @@ namespace CALVENEX.RS.Extensions.Tests
 		[Fact]
 		public void SlmCaptionGivesTheWindowGroupViewsAndContract()
 		{
-			List<Dictionary<string, object>> rows = Run("HT_SLMCAPTION", Window(), Par("slmgroupid", "12"), Base(),
+			List<Dictionary<string, object>> rows = Run("HT_SLMCAPTION", Window("01.03.2026 00:00", "02.03.2026 00:00"), Par("slmgroupid", "12"), Base(),
 				Obj(30088, null, "\"1\":500,\"30447\":\"Gold\""), Obj(30091, null, "\"30002\":500,\"30162\":12,\"1594\":1"));
 
 			Assert.Single(rows);

@@ -200,8 +200,8 @@ namespace CALVENEX.RS.Extensions.Tests
 			// Alpha: the mean of its 300 states (08:00 and 08:01 scored, 238 more normal, 60 down); no availability slot.
 			Assert.Equal((0.835 + 0.52 + 238) / 300, Slots(rows[0])[4], 9);
 			Assert.Equal(0d, Slots(rows[0])[5]);
-			// Beta: no health on this path; availability 90 %.
-			Assert.Equal(0d, Slots(rows[1])[4]);
+			// Beta: the weighted health of its node (0.3 * 0.9 + 0.2 * 0.8 + 0.1 * 0.4 + 0.1 * 0.6 + 0.2 * 0); availability 90 %.
+			Assert.Equal(53d, Slots(rows[1])[4], 9);
 			Assert.Equal(90d, Slots(rows[1])[5], 9);
 			// Gamma was dropped before it was scored.
 			Assert.Equal(new double[6], Slots(rows[2]));
@@ -219,7 +219,7 @@ namespace CALVENEX.RS.Extensions.Tests
 			Run(json, "HT_HEALTHDETAIL");
 			List<Dictionary<string, object>> rows = Run(json, "HT_PROPSEQHEALTH");
 
-			// Beta (health 0 < 80): every poll it was scored with, two samples each; Alpha is SNMP-managed.
+			// Beta (health 53 < 80): every poll it was scored with, two samples each; Alpha is SNMP-managed.
 			Assert.Equal(new object[] { "21_29", "21_29", "22_29", "22_29", "23_29", "23_29", "24_1597", "24_1597", "25_13312", "25_13312" },
 				rows.Select(r => r["P_ID"]).ToArray());
 			Assert.All(rows, r => Assert.Equal("beta", r["P_NODENAME"]));

@@ -99,7 +99,8 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(300, row["P_EFF_INTERVAL"]);
 			Assert.Equal(new object[] { 120.0, 10.0, 45.0 }, new[] { row["P_UTIL_MAX"], row["P_UTIL_MIN"], row["P_UTIL_AVG"] });
 			Assert.Equal(new object[] { 3.0, 0.0, 1.5 }, new[] { row["P_ERROR_MAX"], row["P_ERROR_MIN"], row["P_ERROR_AVG"] });
-			Assert.Equal(new object[] { 4000.0, 1000.0, 10000.0 }, new[] { row["P_OCTETS_MAX"], row["P_OCTETS_MIN"], row["P_OCTETS_SUM"] });
+			Assert.Equal(new object[] { 4000.0, 1000.0, 10000.0, 2500.0 },
+				new[] { row["P_OCTETS_MAX"], row["P_OCTETS_MIN"], row["P_OCTETS_SUM"], row["P_OCTETS_AVG"] });
 		}
 
 		[Theory]

@@ -214,9 +214,9 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { 6000L, 500L }, Col(rows, "P_OCTETS"));
 			Assert.Equal(new object[] { 93600, 7200 }, Col(rows, "P_TIME"));
 			Assert.Equal(new object[] { 12000L, 12000L }, Col(rows, "P_TRAFFIC"));
-			// TCP's hourly rows lie on another day than its daily row, so they move the minimum (12.cs:596).
-			Assert.Equal(new object[] { 5000L, 200L }, Col(rows, "P_OCTETS_MAX"));
-			Assert.Equal(new object[] { 600L, 200L }, Col(rows, "P_OCTETS_MIN"));
+			// TCP: the daily row of day 1 and the sum of the hourly rows of day 2; UDP's day 2 sums to 500.
+			Assert.Equal(new object[] { 5000L, 500L }, Col(rows, "P_OCTETS_MAX"));
+			Assert.Equal(new object[] { 1000L, 200L }, Col(rows, "P_OCTETS_MIN"));
 		}
 
 		[Fact]
@@ -240,7 +240,7 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { "http", "https" }, Col(rows, "P_NAME"));
 			Assert.Equal(new object[] { 4200L, 900L }, Col(rows, "P_OCTETS"));
 			Assert.Equal(new object[] { 3000L, 900L }, Col(rows, "P_OCTETS_MAX"));
-			Assert.Equal(new object[] { 500L, 900L }, Col(rows, "P_OCTETS_MIN"));
+			Assert.Equal(new object[] { 1200L, 900L }, Col(rows, "P_OCTETS_MIN"));
 			Assert.Equal(new object[] { 93600, 3600 }, Col(rows, "P_TIME"));
 			Assert.Equal(new object[] { 12000L, 12000L }, Col(rows, "P_TRAFFIC"));
 		}

@@ -208,7 +208,7 @@ namespace CALVENEX.RS.Extensions.Tests
 			string detail = ",'60101':{'$date':'2026-03-15T10:00:00Z'},'12343':[{'60302':[-9],'60301':'Hall 2'},"
 				+ "{'60302':[-1],'60301':'Cisco'},{'60302':[-1],'60301':'ciscomaint-Gold'}]";
 			string json = Data(Group(10, "Core", "-10", "/Department"), Group(12, "Backbone", "-10,10", "/Department/Core", ",'37204':[10]"),
-				Node(1001, "router1", "Router One", 1, "Cisco", "10:-10", detail), Node(1003, "server1", "Server One", 5, "Linux", "12:-10,10", detail),
+				Group(11, "Berlin", "-9", "/Location", ",'37204':[3]"), Node(1001, "router1", "Router One", 1, "Cisco", "10:-10", detail), Node(1003, "server1", "Server One", 5, "Linux", "12:-10,10", detail),
 				Node(1002, "switch1", "switch1", 1, "Cisco", "11:-9"), Frame(), P("IDLIST", "10"),
 				Module(5101, 1001, 2, "Slot 2", "SN2"), Module(5102, 1003, 0, "Slot 1", "SN1"), Module(5103, 1001, 1, "Slot 3", "SN3"),
 				Module(5104, 1001, 2, "Slot 4", ""), Module(5105, 1002, 2, "Slot 5", "SN5"));

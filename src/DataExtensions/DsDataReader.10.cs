@@ -267,6 +267,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     m_dataRow["P_OCTETS_MAX"] = Math.Round(dMax, 2);
                     m_dataRow["P_OCTETS_MIN"] = Math.Round(dMin, 2);
                     m_dataRow["P_OCTETS_SUM"] = Math.Round(dSum, 2);
+                    m_dataRow["P_OCTETS_AVG"] = Math.Round(dAvg, 2);
                     m_dataRow["P_HIDE_PERF"] = bHideP;
                     m_dataRow["P_HIDE_CAP"] = bHideC;
                     m_datatable.Rows.Add(m_dataRow);

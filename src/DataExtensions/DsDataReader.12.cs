@@ -544,6 +544,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 {
                     if (iLastIdent != -1)
                     {
+                        // The last day's sum is still waiting in iOctetHelp.
+                        if (iOctetHelp > iSumMaxOctets) iSumMaxOctets = iOctetHelp;
+                        if (iOctetHelp < iSumMinOctets) iSumMinOctets = iOctetHelp;
                         aInstance[(PropIndex_t)1042] = iSumMaxOctets;
                         aInstance[(PropIndex_t)1043] = iSumMinOctets;
                         res.push_back(aInstance);
@@ -603,6 +606,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 if (iOctetHelp > iSumMaxOctets) iSumMaxOctets = iOctetHelp;
                                 if (iOctetHelp < iSumMinOctets) iSumMinOctets = iOctetHelp;
                                 iOctetHelp = (Int64)row[(PropIndex_t)13315];
+                                dtDateOnly = dtDateOnly2;
                             }
                         }
                     }
@@ -610,6 +614,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
             if (aInstance != null)
             {
+                if (iOctetHelp > iSumMaxOctets) iSumMaxOctets = iOctetHelp;
+                if (iOctetHelp < iSumMinOctets) iSumMinOctets = iOctetHelp;
                 aInstance[(PropIndex_t)1042] = iSumMaxOctets;
                 aInstance[(PropIndex_t)1043] = iSumMinOctets;
                 res.push_back(aInstance);

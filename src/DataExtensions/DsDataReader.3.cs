@@ -86,8 +86,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
 
             this.m_dataRow = this.m_datatable.NewRow();
-            this.m_dataRow["P_STARTTIME"] = starttime;
-            this.m_dataRow["P_ENDTIME"] = endtime;
+            this.m_dataRow["P_STARTTIME"] = DateTime.Parse(starttime, this.culture);
+            this.m_dataRow["P_ENDTIME"] = DateTime.Parse(endtime, this.culture);
             this.m_dataRow["P_GROUPNAME"] = groupname;
             this.m_dataRow["P_BVNAME"] = bvname;
             this.m_dataRow["P_SLACONTRACT"] = slacontract;
@@ -842,7 +842,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     else
                         DsDataReader.nodenamePercentages[title][4] = DsDataReader.nodenamePercentages[title][4]*100/AvgHealth;
 
-                    if (this.doComputeHealthFactor)
+                    if (healthDefinition != "LA")
                     {
                         nodenamePercentages[title][4] = 100 * computeHealthFactorNode((int)avDev[(Int32)NM.devices.ID], nodenamePercentages[title]);
                     }

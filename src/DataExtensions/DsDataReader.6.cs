@@ -11,7 +11,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         private void GetBusDetail()
         {
             string sIdList;
-            string[] sIds = null;
+            string[] sIds = new string[0];
 
             // read parameters
 
@@ -26,8 +26,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             else
             {
                 getRunParameter("IDLIST", out sIdList, this.pParamList);
-                // An empty IDLIST leaves sIds null, and the loop below would then fail when it
-                // reads its bound.
+                // An empty IDLIST leaves no views, and the report gives an empty table.
                 if (sIdList != "")
                 {
                     sIds = sIdList.Split(',');

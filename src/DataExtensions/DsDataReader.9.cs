@@ -663,10 +663,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
       #endregion Variables
       srchVectorPollRef2.Props(1);
-      // paraNodes still holds 2, 3 and 4 when the node id is appended, so the group lookup matches
-      // on all four values.
-      paraNodes.push_back(node_id);
-      cndPollRef2[GroupObject._INNERORIGIN].contains(paraNodes);
+      // The group lookup matches on the node id alone.
+      AttrVector groupOrigin = new AttrVector();
+      groupOrigin.push_back(node_id);
+      cndPollRef2[GroupObject._INNERORIGIN].contains(groupOrigin);
 
       AttrVector attrVectorGroup = new AttrVector();
       AttrVector groupAttrVector = sbgroup.get_objects(0, srchVectorPollRef2, cndPollRef2);

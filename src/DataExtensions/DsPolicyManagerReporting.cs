@@ -765,7 +765,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // get nmclasses
             SharedBuffer nmClassesApi = SharedBufferFactory.connect(dataReader.srv, "SharedBufferServerClass");
             AttrGetFilter _classPropsFilter = new AttrGetFilter();
-            _classPropsFilter.Props(1, (int)ObjectProps.CLASSID, (int)ObjectProps.PARENT);
+            _classPropsFilter.Props(1, (int)ObjectProps.CLASSID, (int)ObjectProps.PARENT, (int)ObjectProps.NAME);
 
             AttrCndFilter _condition = new AttrCndFilter();
             _condition[1].eq(ids);

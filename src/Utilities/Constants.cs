@@ -36,7 +36,7 @@ namespace CALVENEX.RS.Extensions.Utilities
         public const int MANAGEDNODE = 39023;
         public const int INSTANCENAME = 39024;
         public const int TOPINFO = 39101;
-        public const int RANGE = 39102;
+        public const int RANGE = 28736;
     }
 
     public static class Search
