@@ -67,7 +67,8 @@ internal static class Program
 				string[] cells = new string[names.Length];
 				for (int i = 0; i < cells.Length; i++)
 				{
-					cells[i] = Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture);
+					object value = reader.GetValue(i);
+					cells[i] = value is byte[] bytes ? Convert.ToBase64String(bytes) : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				Console.WriteLine(string.Join("\t", cells));
 			}

@@ -127,15 +127,15 @@ namespace CALVENEX.RS.Extensions.Tests
 		}
 
 		[Theory]
-		[InlineData("HT_SEQSINGLE", "100", "CPU; cpu CPU Load")]
-		[InlineData("HT_SEQGROUP", "50", "router1 CPU; cpu CPU Load")]
-		public void SequencesListTheObservedPropertiesWithoutPercentagesAboveTheMaximum(string reportType, string ids, string name)
+		[InlineData("HT_SEQSINGLE", "100", "RPING; ping Step 1")]
+		[InlineData("HT_SEQGROUP", "50", "router1 RPING; ping Step 1")]
+		public void SequencesListTheStepsOfTheRpingPolls(string reportType, string ids, string name)
 		{
 			List<Dictionary<string, object>> rows = Run(reportType, "IDLIST=" + ids);
 
-			Assert.Equal(At(0, 5, 15), Column(rows, "P_TIMESTAMP"));
-			Assert.Equal(new object[] { 25.0, 60.0, 40.0 }, Column(rows, "P_VALUE"));
-			Assert.All(rows, r => Assert.Equal(new object[] { name, 301, 100 }, new[] { r["P_NAME"], r["P_ID"], r["P_NODE_ID"] }));
+			Assert.Equal(At(0, 5, 10, 15), Column(rows, "P_TIMESTAMP"));
+			Assert.Equal(new object[] { 4.0, 6.0, 8.0, 5.0 }, Column(rows, "P_VALUE"));
+			Assert.All(rows, r => Assert.Equal(new object[] { name, 302, 100 }, new[] { r["P_NAME"], r["P_ID"], r["P_NODE_ID"] }));
 		}
 
 		[Theory]

@@ -30,8 +30,11 @@ namespace CALVENEX.RS.Extensions.Tests
 			return Run(json, values);
 		}
 
-		/// <summary>Typed parameters, as Reporting Services passes them; an object[] is a multi-value parameter.</summary>
-		internal static List<Dictionary<string, object>> Run(string json, IEnumerable<KeyValuePair<string, object>> parameters)
+		/// <summary>
+		/// Typed parameters, as Reporting Services passes them; an object[] is a multi-value parameter. The report runs
+		/// <paramref name="times"/> times in this process, as the host renders it again; the last run's rows are returned.
+		/// </summary>
+		internal static List<Dictionary<string, object>> Run(string json, IEnumerable<KeyValuePair<string, object>> parameters, int times = 1)
 		{
 			string path = Path.Combine(Path.GetTempPath(), "nmdb-test-" + Guid.NewGuid().ToString("N") + ".json");
 			File.WriteAllText(path, json);
@@ -41,33 +44,10 @@ namespace CALVENEX.RS.Extensions.Tests
 			typeof(DsDataReader).GetField("propIds2Units", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			try
 			{
-				DsConnectionWrapper connection = new DsConnectionWrapper();
-				connection.Open();
-				IDbCommand command = connection.CreateCommand();
-				foreach (KeyValuePair<string, object> kv in parameters)
+				List<Dictionary<string, object>> rows = null;
+				for (int run = 0; run < times; run++)
 				{
-					IDataParameter parameter = command.CreateParameter();
-					parameter.ParameterName = kv.Key;
-					if (kv.Value is object[] many)
-					{
-						((IDataMultiValueParameter)parameter).Values = many;
-					}
-					else
-					{
-						parameter.Value = kv.Value;
-					}
-					command.Parameters.Add(parameter);
-				}
-				IDataReader reader = command.ExecuteReader(CommandBehavior.SingleResult);
-				List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
-				while (reader.Read())
-				{
-					Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-					for (int i = 0; i < reader.FieldCount; i++)
-					{
-						row[reader.GetName(i)] = reader.GetValue(i);
-					}
-					rows.Add(row);
+					rows = Execute(parameters);
 				}
 				return rows;
 			}
@@ -75,6 +55,39 @@ namespace CALVENEX.RS.Extensions.Tests
 			{
 				File.Delete(path);
 			}
+		}
+
+		private static List<Dictionary<string, object>> Execute(IEnumerable<KeyValuePair<string, object>> parameters)
+		{
+			DsConnectionWrapper connection = new DsConnectionWrapper();
+			connection.Open();
+			IDbCommand command = connection.CreateCommand();
+			foreach (KeyValuePair<string, object> kv in parameters)
+			{
+				IDataParameter parameter = command.CreateParameter();
+				parameter.ParameterName = kv.Key;
+				if (kv.Value is object[] many)
+				{
+					((IDataMultiValueParameter)parameter).Values = many;
+				}
+				else
+				{
+					parameter.Value = kv.Value;
+				}
+				command.Parameters.Add(parameter);
+			}
+			IDataReader reader = command.ExecuteReader(CommandBehavior.SingleResult);
+			List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
+			while (reader.Read())
+			{
+				Dictionary<string, object> row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+				for (int i = 0; i < reader.FieldCount; i++)
+				{
+					row[reader.GetName(i)] = reader.GetValue(i);
+				}
+				rows.Add(row);
+			}
+			return rows;
 		}
 	}
 }

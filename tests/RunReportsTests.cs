@@ -399,7 +399,9 @@ namespace CALVENEX.RS.Extensions.Tests
 				}
 			}
 
-			List<Dictionary<string, object>> rows = ReportRunner.Run(Data(objects.ToArray()), "@REPORTTYPE=" + type, "@reportrunref=" + run);
+			// Rendered twice in one process, as the host does: the second read gives the image again.
+			List<Dictionary<string, object>> rows = ReportRunner.Run(Data(objects.ToArray()),
+				new Dictionary<string, object> { { "@REPORTTYPE", type }, { "@reportrunref", run.ToString() } }, 2);
 
 			Dictionary<string, object> row = Assert.Single(rows);
 			Assert.Equal(name, row["P_NAME"]);

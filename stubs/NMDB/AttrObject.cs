@@ -78,6 +78,10 @@ namespace NMDB
 			{
 				return v.Copy();
 			}
+			if (value is AttrBin b)
+			{
+				return b.Copy();
+			}
 			return value;
 		}
 

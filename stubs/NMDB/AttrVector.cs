@@ -164,6 +164,12 @@ namespace NMDB
 			get { return data.Length; }
 		}
 
+		/// <summary>A fresh value over the same bytes, read from the start.</summary>
+		internal AttrBin Copy()
+		{
+			return new AttrBin(data);
+		}
+
 		public int Read(byte[] buffer, int offset, int count)
 		{
 			int n = Math.Max(0, Math.Min(count, data.Length - position));

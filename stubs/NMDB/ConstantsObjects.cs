@@ -23,8 +23,8 @@ namespace NMDB
 
 		/// <summary>Value of _ACTIVE for an enabled poll.</summary>
 		public const int ACT_POLL = 2;
-		/// <summary>Value of _USEPOLLRESULT for a poll whose result is used.</summary>
-		public const int USE_POLLRESULT = 7;
+		/// <summary>Value of _USEPOLLRESULT for the RPING sequence polls (RPING_OBJ, as DsDataReader.10.cs writes it).</summary>
+		public const int USE_POLLRESULT = 6;
 	}
 
 	/// <summary>Attributes of a node in the node buffer.</summary>
