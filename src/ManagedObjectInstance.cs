@@ -264,6 +264,7 @@ namespace CALVENEX.RS.Extensions
                     mop.Connector = (string)prop["SI.Connector"];
                     mop.Duplex = (string)prop["SI.Duplex"];
                     mop.Vlan = (string)prop["SI.Vlan"];
+                    mop.Type = Convert.ToString(prop[AttrID.NM_PROP_OBJECT_TYPE]);
                     mop.NodeId = (int)prop[AttrID.NM_PROP_NODE_ID];
                     mop.NodeTitle = (string)prop["Ext.Node.title"];
                     mop.MoGroups = (string)prop["Ext.OG.Names"];

@@ -142,7 +142,8 @@ namespace CALVENEX.RS.Extensions
                 NMDB.AttrGetFilter attrGetNode = new NMDB.AttrGetFilter();
                 // Properties requested from the node buffer; a property left out here is not
                 // available on the returned objects.
-                ValueType[] nodeProps = { NMDB.AttrProp.NAME,
+                ValueType[] nodeProps = { NMDB.AttrProp.ID,
+                                            NMDB.AttrProp.NAME,
                                             NMDB.AttrProp.TITLE,
                                             NMDB.AttrProp.DESCRIPTION,
                                             NMDB.AttrProp.CLASS,
@@ -254,7 +255,8 @@ namespace CALVENEX.RS.Extensions
                 List<Node> nodeList = new List<Node>();
                 NMDB.SharedBuffer shbNode = NMDB.SharedBufferFactory.connect(srv, "SharedBufferServerNode");
                 NMDB.AttrGetFilter attrGetNode = new NMDB.AttrGetFilter();
-                ValueType[] nodeProps = { NMDB.AttrProp.NAME,
+                ValueType[] nodeProps = { NMDB.AttrProp.ID,
+                                            NMDB.AttrProp.NAME,
                                             NMDB.AttrProp.TITLE,
                                             NMDB.AttrProp.DESCRIPTION,
                                             NMDB.AttrProp.CLASS,
@@ -292,8 +294,17 @@ namespace CALVENEX.RS.Extensions
                 {
                     // One Node is built per group reference, so a device in N groups yields N list
                     // entries with the same Id; each entry carries at most one resolved category
-                    // and "not assigned" for the rest.
-                    foreach (NMDB.AttrObject grpo in ((NMDB.AttrVector)aoNode[NMDB.AttrProp.GROUP_REF]))
+                    // and "not assigned" for the rest. A device in no group gets one entry with
+                    // every category "not assigned".
+                    NMDB.AttrVector grpRefs = (NMDB.AttrVector)aoNode[NMDB.AttrProp.GROUP_REF];
+                    if (grpRefs.size() == 0)
+                    {
+                        NMDB.AttrObject noGroup = new NMDB.AttrObject();
+                        noGroup[NMDB.AttrProp.GROUP_PARENT_LIST] = new NMDB.AttrVector();
+                        grpRefs = new NMDB.AttrVector();
+                        grpRefs.Add(noGroup);
+                    }
+                    foreach (NMDB.AttrObject grpo in grpRefs)
                     {
                         Node node = new Node();
                         node.Id = (int)aoNode[NMDB.AttrProp.ID];                        

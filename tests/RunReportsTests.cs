@@ -128,6 +128,11 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { "/Department/Core", "not assigned", "not assigned" }, Col(rows, "P_DEPARTMENT"));
 			Assert.Equal(new object[] { "not assigned", "/Location/Berlin", "/Location/Berlin" }, Col(rows, "P_LOCATION"));
 			Assert.Equal(new object[] { "10,11", "10,11", "11" }, Col(rows, "P_GROUPS"));
+
+			// Unfiltered, a node in no group is listed once, with no category.
+			rows = Report(Data(Net(), Node(1004, "spare1", "spare1", 1, "Cisco", ""), Frame()), "HT_ALLNODES");
+			Assert.Equal(new object[] { 1001, 1001, 1002, 1003, 1004 }, Col(rows, "P_ID"));
+			Assert.Equal("not assigned", rows[4]["P_DEPARTMENT"]);
 		}
 
 		[Fact]

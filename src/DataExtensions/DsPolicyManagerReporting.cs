@@ -570,10 +570,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // get configuration attributes
                 SharedBuffer cmdbApi = SharedBufferFactory.connect(dataReader.srv, "SharedBufferServerGlobalInt");
                 AttrGetFilter _pollPropsFilter = new AttrGetFilter();
-                // The class id is not in the requested property list, but the loop below indexes
-                // it by CLASSID. Reading it depends on the shared buffer returning it with each
-                // object.
-                _pollPropsFilter.Props(1, (int)ObjectProps.NAME,
+                // The loop below tells the two classes apart by CLASSID.
+                _pollPropsFilter.Props(1, (int)ObjectProps.NAME, (int)ObjectProps.CLASSID,
                                           (int)AttrProps.POLLSERVER_TEMPLATE_POLL_LIMIT,
                                           (int)AttrProps.POLLSERVER_LOGICALMO_LIMIT);
 

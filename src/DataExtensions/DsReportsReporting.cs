@@ -177,6 +177,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // previous row do not carry over.
                 lStatusMsg = "";
 				reader.m_dataRow = reader.m_datatable.NewRow();
+				reader.m_dataRow["P_ID"] = (int)gGeneratedReport[ATTR_ID];
 				reader.m_dataRow["P_TYPE"] = (int)gGeneratedReport[NMDB.NMDBConst.ap_rep_report_ref]; 
                  // If the join yields more than one report, the last alias wins; with none, P_NAME
                  // stays null.

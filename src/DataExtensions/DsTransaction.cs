@@ -4,7 +4,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 {
 	/// <summary>
 	/// Commit, Rollback and Dispose do nothing; reads from the shared buffers are not
-	/// transactional.
+	/// transactional, and no connection begins a transaction, so none is tied to one.
 	/// </summary>
 	public class DsTransaction : Microsoft.ReportingServices.DataProcessing.IDbTransaction, IDisposable
 	{
@@ -22,7 +22,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 		{
 			get
 			{
-				return Connection;
+				return null;
 			}
 		}
 
