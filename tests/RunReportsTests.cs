@@ -181,13 +181,12 @@ namespace CALVENEX.RS.Extensions.Tests
 		[Fact]
 		public void ManagedObjectInstancesGiveARowPerPropertyWithTheSizeRangeOfTheNodesMos()
 		{
-			string json = Data(Net(), Frame(),
-				Mo(5001, 1001, 11, MoProp(1, "Size", 2097152, 11) + "," + MoProp(2, "Vendor", 0, 11)),
-				Mo(5002, 1001, 17, MoProp(3, "Version", 15.2, 17)),
-				Mo(5003, 1002, 11, MoProp(4, "Size", 512, 11)),
-				O(9789, "'10536':0.0,'10537':1048576.0,'10538':'up to 1 GB','10539':15"),
-				O(9789, "'10536':0.0,'10537':1.0e12,'10538':'any RAM','10539':11"),
-				O(9789, "'10536':1048576.0,'10537':1.0e12,'10538':'over 1 GB','10539':15"));
+			string mos = Mo(5001, 1001, 11, MoProp(1, "Size", 2097152, 11) + "," + MoProp(2, "Vendor", 0, 11)) + ","
+				+ Mo(5002, 1001, 17, MoProp(3, "Version", 15.2, 17)) + "," + Mo(5003, 1002, 11, MoProp(4, "Size", 512, 11)) + ","
+				+ O(9789, "'10536':0.0,'10537':1048576.0,'10538':'up to 1 GB','10539':15") + ","
+				+ O(9789, "'10536':0.0,'10537':1.0e12,'10538':'any RAM','10539':11") + ","
+				+ O(9789, "'10536':1048576.0,'10537':1.0e12,'10538':'over 1 GB','10539':15");
+			string json = Data(Net(), Frame(), mos);
 
 			List<Dictionary<string, object>> rows = Report(json, "HT_MANAGEDOBJECTINSTANCES",
 				"@reportrunref=" + Run, "@nodeid=1001", "@SoftwareInstalled=false");
@@ -198,6 +197,11 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { "over 1 GB", DBNull.Value }, Col(rows, "P_PROPERTYDISPLAYVALUE"));
 			Assert.Equal("auto5001", rows[0]["P_AUTONAME"]);
 			Assert.Equal("1G", rows[0]["P_SPEED"]);
+
+			// An IDLIST of several nodes: the MOs of each.
+			rows = Report(Data(Net(), Frame(), mos, P("IDLIST", "1001,1002")), "HT_MANAGEDOBJECTINSTANCES",
+				"@reportrunref=" + Run, "@SoftwareInstalled=false");
+			Assert.Equal(new object[] { 5001, 5001, 5003 }, Col(rows, "P_ID"));
 		}
 
 		private static string Module(int id, int node, int active, string name, string serial)

@@ -1033,10 +1033,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                 string listOfidsByHost = "";
                 getRunParameter("IDLIST", out listOfidsByHost, pParamList);
-                // IDLIST is read as a single node id, so Convert.ToInt32 throws if the text holds
-                // more than one id.
+                // IDLIST holds one or more comma-separated node ids.
                 if (listOfidsByHost != "")
-                    nodeIdList.Add(Convert.ToInt32(listOfidsByHost));
+                    foreach (string idByHost in listOfidsByHost.Split(','))
+                        nodeIdList.Add(Convert.ToInt32(idByHost));
 
                 // Nodes from the filters are queried only when at least one filter is set. They
                 // are added only when not already in the list.
