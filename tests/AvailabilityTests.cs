@@ -250,6 +250,8 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(Enumerable.Repeat((object)201, 6), Col(rows, "P_ID"));
 			Assert.Equal(new object[] { 1, 1, 2, 2, 1, 1 }, Col(rows, "P_VALUE"));
 			Assert.Equal(new object[] { "beta ping", "beta; ping", 100d }, new object[] { rows[0]["P_NAME"], rows[0]["P_TITLE"], rows[0]["P_PAVAIL"] });
+			// No polls selected: an empty table.
+			Assert.Empty(Run("HT_AVAILPERFMO0", Window(), Par("IDLIST0", ""), Base()));
 		}
 
 		private static string Thresholds()
@@ -288,6 +290,9 @@ namespace CALVENEX.RS.Extensions.Tests
 
 			Assert.Equal(new object[] { new DateTime(2026, 2, 1), new DateTime(2026, 3, 1) }, Col(rows, "P_STARTTIME"));
 			Assert.Equal(new object[] { "99.70 %", "99.73 %" }, Col(rows, "P_SAVAIL"));
+			// Both are at or below a warning threshold of 99.9 %.
+			Assert.Equal(new object[] { "2", "2" }, Col(Run("HT_BUSTRAFFICMONTH", Window("2026-02-01 00:00", "2026-04-01 00:00"), Par("IDLIST", "30"),
+				Par("warngSevThrld", "99,9"), Par("fatalSevThrld", "95"), Base()), "P_LEVEL"));
 		}
 
 		[Fact]
@@ -418,12 +423,13 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { "", "", "Shop" }, Col(rows, "P_BUSINESSVIEW"));
 		}
 
-		private static string Tickets()
+		/// <summary>The status unit and its ticket polls; only its response-in-time poll unless all.</summary>
+		private static string Tickets(bool all = true)
 		{
 			return Obj(8192, "Node", "\"1\":40,\"1330\":\"Helpdesk\",\"36910\":[12],\"60705\":1,\"60706\":[{\"1593\":401}]") + ","
-				+ Ticket(210, "p1_responseintime", 60703, "30.0") + "," + Ticket(211, "p1_responseouttime", 60703, "10.0") + ","
+				+ Ticket(210, "p1_responseintime", 60703, "30.0") + (!all ? "" : "," + Ticket(211, "p1_responseouttime", 60703, "10.0") + ","
 				+ Ticket(212, "p1_resolutionintime", 60703, "18.0") + "," + Ticket(213, "p1_resolutionouttime", 60703, "2.0") + ","
-				+ Ticket(214, "p1_responsetarget", 60704, "4.0") + "," + Ticket(215, "p1_resolutiontarget", 60704, "8.0");
+				+ Ticket(214, "p1_responsetarget", 60704, "4.0") + "," + Ticket(215, "p1_resolutiontarget", 60704, "8.0"));
 		}
 
 		[Fact]
@@ -434,6 +440,12 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Single(rows);
 			Assert.Equal(new object[] { "Helpdesk", 18d, 2d, 90d, 30d, 10d, 75d },
 				new object[] { rows[0]["P_NAME"], rows[0]["P_RESOLUTIONINTIME"], rows[0]["P_RESOLUTIONOUTTIME"], rows[0]["P_RESOLUTIONPERCENTAGE"],
+					rows[0]["P_RESPONSEINTIME"], rows[0]["P_RESPONSEOUTTIME"], rows[0]["P_RESPONSEPERCENTAGE"] });
+
+			// Without out-of-time and resolution polls those counts are 0.
+			rows = Run("HT_SLMTICKETSUM", Window(), Par("slmgroupid", "12"), Tickets(false));
+			Assert.Equal(new object[] { 0d, 0d, 100d, 30d, 0d, 100d },
+				new object[] { rows[0]["P_RESOLUTIONINTIME"], rows[0]["P_RESOLUTIONOUTTIME"], rows[0]["P_RESOLUTIONPERCENTAGE"],
 					rows[0]["P_RESPONSEINTIME"], rows[0]["P_RESPONSEOUTTIME"], rows[0]["P_RESPONSEPERCENTAGE"] });
 		}
 

@@ -72,7 +72,7 @@ namespace CALVENEX.RS.Extensions.Tests
 			return d.ToString("0.0###", CultureInfo.InvariantCulture);
 		}
 
-		private static string Data(string linkAvail, string thrld)
+		private static string Data(string linkAvail, string thrld, params string[] extra)
 		{
 			List<string> o = new List<string>
 			{
@@ -102,6 +102,7 @@ namespace CALVENEX.RS.Extensions.Tests
 				// Before the window: not read.
 				Obj(1791, null, "\"1621\":22,\"261\":29,\"1573\":" + Date("07:59:30") + ",\"1312\":99.0")
 			};
+			o.AddRange(extra);
 			return "{\"objects\":[" + string.Join(",", o) + "]}";
 		}
 
@@ -205,6 +206,11 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(90d, Slots(rows[1])[5], 9);
 			// Gamma was dropped before it was scored.
 			Assert.Equal(new double[6], Slots(rows[2]));
+
+			// Alpha in alert 09:00-10:00: those 60 states count as full health, out of 300 as before.
+			json = Data("false", "80", State(10, 2, 3, "09:00:00", "10:00:00"));
+			Run(json, "HT_HEALTHDETAIL");
+			Assert.Equal((0.835 + 0.52 + 238) / 300, Slots(Run(json, "HT_HEALTHAVG")[0])[4], 9);
 		}
 
 		private static double[] Slots(Dictionary<string, object> row)

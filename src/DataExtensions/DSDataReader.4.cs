@@ -34,10 +34,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 }
             }
             AttrVector vecPolls4Avail = new AttrVector();
-            string[] aPollSets = pollList.Split(',');
-            // Entries are "id;item;item...", separated by commas. An id is kept when any item
-            // after it equals "4711". Each id is parsed before its items are checked, so an empty
-            // or non-numeric id throws.
+            string[] aPollSets = pollList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            // Entries are "id;item;item...", separated by commas; empty entries are skipped. An id
+            // is kept when any item after it equals "4711". Each id is parsed before its items are
+            // checked, so an empty or non-numeric id throws.
             for (int i = 0; i <= aPollSets.GetUpperBound(0); i++)
             {
                 string[] aPollItems = aPollSets[i].Split(';');
@@ -285,10 +285,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         private void getSLMTcktData4Property(AttrObject busView, AttrVector polls, Int32 priority = -1)
         {
             var quantityResponseIn = this.getSLMquantity("responseintime", polls, priority, NMDB.PROPT.pt_quantity);
-            // Only the missing response-in-time polls suppress the row. The other quantities are
-            // written as they come back.
+            // Only the missing response-in-time polls suppress the row. The other quantities count
+            // as 0 when no poll matched (-1).
             if (quantityResponseIn < 0) return;
-            var quantityResponseOut = this.getSLMquantity("responseouttime", polls, priority, NMDB.PROPT.pt_quantity);
+            var quantityResponseOut = Math.Max(0, this.getSLMquantity("responseouttime", polls, priority, NMDB.PROPT.pt_quantity));
             var responsePercentage = 100.0;
             if (quantityResponseIn + quantityResponseOut > 0)
             {
@@ -296,8 +296,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // value stays at 100.
                 responsePercentage = 100 * quantityResponseIn / (quantityResponseIn + quantityResponseOut);
             }
-            var quantityResolutionIn = this.getSLMquantity("resolutionintime", polls, priority, NMDB.PROPT.pt_quantity);
-            var quantityResolutionOut = this.getSLMquantity("resolutionouttime", polls, priority, NMDB.PROPT.pt_quantity);
+            var quantityResolutionIn = Math.Max(0, this.getSLMquantity("resolutionintime", polls, priority, NMDB.PROPT.pt_quantity));
+            var quantityResolutionOut = Math.Max(0, this.getSLMquantity("resolutionouttime", polls, priority, NMDB.PROPT.pt_quantity));
             var resolutionPercentage = 100.0;
             if (quantityResolutionIn + quantityResolutionOut > 0)
             {

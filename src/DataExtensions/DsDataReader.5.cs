@@ -769,14 +769,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         m_dataRow["P_VALUE"] = 0;
                         countValid += 1;
                         break;
-                    // Unmanaged and alert are drawn with value 2 and add 1 to the sum, but do not
-                    // increase countValid. Example: one normal at 0.8 and one alert give (0.8 + 1)
-                    // / 1 = 1.8.
+                    // Unmanaged and alert are drawn with value 2 and count as full health. Example:
+                    // one normal at 0.8 and one alert give (0.8 + 1) / 2 = 0.9.
                     case (int)NMDB.AVSTATE_NODES.NODE_SEVERITY_UNMANAGED:
                     case (int)NMDB.AVSTATE_NODES.NODE_SEVERITY_ALERT:
                         // yellow
                         m_dataRow["P_VALUE"] = 2;
                         nodeSum += 1;
+                        countValid += 1;
                         break;
                     case (int)NMDB.AVSTATE_NODES.NODE_SEVERITY_NORMAL:
                         m_dataRow["P_VALUE"] = compareConstant;

@@ -249,13 +249,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     if (res >= 0)
                     {
                         double dRes = res * 100;
-                        string tmpres = dRes.ToString("0,00");
-                        // The "0,00" format is a custom pattern, not two decimals: the comma only
-                        // turns on group separators, so the value is rounded to a whole number
-                        // before the threshold test, e.g. 99.6 becomes "100" and is treated as
-                        // 100. Numbers of 1000 or more get a separator and would then fail the
-                        // integer parse.
-                        dRes = Convert.ToInt32(tmpres);
+                        string tmpres = dRes.ToString("0.00");
+                        // The value is rounded to the two decimals that P_SAVAIL shows before the
+                        // threshold test, e.g. 99.6 stays 99.6.
+                        dRes = Convert.ToDouble(tmpres);
                         // Lower is worse: at or below the fatal threshold gives level 3, at or
                         // below the warning threshold gives level 2, anything above gives level 1.
                         // The fatal test has to come first, because the fatal threshold is
@@ -359,7 +356,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 int iLevel;
 
                 // Same level rules as the per-frame report, but here the percentage is compared
-                // unrounded, so 99.6 stays 99.6. The raw fraction kept in res is what ends up in
+                // unrounded, not at two decimals. The raw fraction kept in res is what ends up in
                 // the row.
                 if (availabilityResult >= 0)
                 {
