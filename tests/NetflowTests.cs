@@ -298,8 +298,8 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { 1580000L, 50000L }, Col(rows, "P_OCTETS_IN"));
 			Assert.Equal(new object[] { 950000L, 5000L }, Col(rows, "P_OCTETS_OUT"));
 			Assert.Equal(new object[] { 2530000L, 55000L }, Col(rows, "P_OCTETS_SUM"));
-			// Divided by the router's 93600 seconds in the window, in whole numbers.
-			Assert.Equal(new object[] { 27.0, 0.0 }, Col(rows, "P_OCTETS_AVG"));
+			// Divided by the router's 93600 seconds in the window.
+			Assert.Equal(new object[] { 2530000.0 / 93600, 55000.0 / 93600 }, Col(rows, "P_OCTETS_AVG"));
 			Assert.Equal(new object[] { 93600, 3600 }, Col(rows, "P_TIME"));
 		}
 
@@ -315,7 +315,7 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(new object[] { 1580000L, 955000L }, Col(rows, "P_OCTETS_IN"));
 			Assert.Equal(new object[] { 950000L, 1630000L }, Col(rows, "P_OCTETS_OUT"));
 			Assert.Equal(new object[] { 2530000L, 2585000L }, Col(rows, "P_OCTETS_SUM"));
-			Assert.Equal(new object[] { 27.0, 27.0 }, Col(rows, "P_OCTETS_AVG"));
+			Assert.Equal(new object[] { 2530000.0 / 93600, 2585000.0 / 93600 }, Col(rows, "P_OCTETS_AVG"));
 			Assert.Equal(new object[] { 180000, 190800 }, Col(rows, "P_TIME"));
 		}
 

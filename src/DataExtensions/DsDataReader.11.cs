@@ -662,10 +662,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         iOctetsSum += iOctetsOut;
                         m_dataRow["P_OCTETS_SUM"] = iOctetsSum;
 
-                        // The division is on Int64 values, so the fraction is dropped before the
-                        // cast to double. For example, 1000 / 3 gives 333.0. If the sum time is
-                        // zero, this throws DivideByZeroException.
-                        m_dataRow["P_OCTETS_AVG"] = (double)(iOctetsSum / nRecCnt);
+                        // The sum is cast to double before the division, so the fraction is kept.
+                        // For example, 1000 / 3 gives 333.33.
+                        m_dataRow["P_OCTETS_AVG"] = (double)iOctetsSum / nRecCnt;
                         m_dataRow["P_TIME"] = (Int32)o1[(int)NsAttributes.NF_TIME];
                         m_datatable.Rows.Add(m_dataRow); 
                     }
@@ -904,9 +903,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         m_dataRow["P_OCTETS_OUT"] = iOctetsOut;
                         iOctetsSum += iOctetsOut;
                         m_dataRow["P_OCTETS_SUM"] = iOctetsSum;
-                        // As in the matrix report, the average uses integer division by the router
-                        // sum time, and a sum time of zero throws.
-                        m_dataRow["P_OCTETS_AVG"] = (double)(iOctetsSum / nRecCnt);
+                        // As in the matrix report, the average divides by the router sum time in
+                        // double, keeping the fraction.
+                        m_dataRow["P_OCTETS_AVG"] = (double)iOctetsSum / nRecCnt;
                         m_dataRow["P_TIME"] = (Int32)o1[(int)NsAttributes.NF_TIME];
                         m_datatable.Rows.Add(m_dataRow);
                     }
@@ -946,7 +945,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         m_dataRow["P_OCTETS_OUT"] = iOctetsOut;
                         iOctetsSum += iOctetsOut;
                         m_dataRow["P_OCTETS_SUM"] = iOctetsSum;
-                        m_dataRow["P_OCTETS_AVG"] = (double)(iOctetsSum / nRecCnt);
+                        m_dataRow["P_OCTETS_AVG"] = (double)iOctetsSum / nRecCnt;
                         m_dataRow["P_TIME"] = (Int32)o1[(int)NsAttributes.NF_TIME];
                         m_datatable.Rows.Add(m_dataRow);
                     }

@@ -344,8 +344,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                         m_dataRow["P_NAME1"] = sCaption + " - " + sCaption2;
                        
-                        // sCaption and sCaption2 still hold the first interface's values here;
-                        // they are only replaced when the out-interface list is non-empty.
+                        // The captions are reset, so an empty out-interface list gives the default
+                        // caption and not the in-interface's.
+                        sCaption = "";
+                        sCaption2 = "";
                         vInterface = (AttrVector)row[(PropIndex_t)1042];
                         if (vInterface.size() > 0)
                         {
