@@ -62,6 +62,12 @@ namespace CALVENEX.RS.Extensions.Tests
 			return ReportRunner.Run(Data(runParams), "@REPORTTYPE=" + reportType, "@reportrunref=1");
 		}
 
+		/// <summary>The data with one more sample of the poll property, at 07:00 and without a value.</summary>
+		private static string WithGap(string json, int poll, int prop)
+		{
+			return json.Insert(json.Length - 2, "," + Obj(1791, null, "\"1621\":" + poll + ",\"261\":" + prop + ",\"1573\":{\"$date\":\"2026-03-01T07:00:00Z\"}"));
+		}
+
 		private static object[] Column(List<Dictionary<string, object>> rows, string name)
 		{
 			return rows.Select(r => r[name]).ToArray();
@@ -113,6 +119,10 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Equal(At(0, 5, 10, 15), Column(rows, "P_TIMESTAMP"));
 			Assert.Equal(new object[] { 12.0, 18.0, 30.0, 15.0 }, Column(rows, "P_RESPONSETIME"));
 			Assert.All(rows, r => Assert.Equal(new object[] { name, 200, 100 }, new[] { r["P_NAME"], r["P_ID"], r["P_NODE_ID"] }));
+
+			// In the undefined archive mode (aggrmodehist 1) the maximum is listed, and a sample without one gives no row.
+			rows = ReportRunner.Run(WithGap(Data("IDLIST=" + ids, "aggrmodehist=1"), 200, 1597), "@REPORTTYPE=" + reportType, "@reportrunref=1");
+			Assert.Equal(new object[] { 12.0, 18.0, 30.0, 15.0 }, Column(rows, "P_RESPONSETIME"));
 		}
 
 		[Theory]
@@ -215,6 +225,21 @@ namespace CALVENEX.RS.Extensions.Tests
 			Assert.Empty(Run("HT_PROPSEQSINGLE0", "IDLIST0=201;29", "clpropertyidlist=29", "severityidlist=2", "mergeProps0=1"));
 			Assert.Empty(Run("HT_PROPSEQLISTOL0", "IDLIST0=201;29", "clpropertyidlist=29", "severityidlist=2", "dispList0=0"));
 			Assert.Empty(Run("HT_PROPSEQPIECHT0", "IDLIST0=201;29", "clpropertyidlist=29", "severityidlist=2"));
+		}
+
+		[Fact]
+		public void PropertySequenceGivesNoRowsToAPropertyThatNeverViolatesAfterOneWithoutDetailRecord()
+		{
+			// 31 at severity 7 ("None") would list every sample but has no detail record on poll 201; 29 at severity 1 has no threshold.
+			Assert.Empty(Run("HT_PROPSEQLISTOL0", "IDLIST0=201;31;29", "clpropertyidlist=31,29", "severityidlist=7,1"));
+		}
+
+		[Fact]
+		public void PropertySequenceSkipsASampleWithoutValueAlsoWhenLookingForAViolation()
+		{
+			List<Dictionary<string, object>> rows = ReportRunner.Run(WithGap(Data("IDLIST0=201;29", "clpropertyidlist=29", "severityidlist=2"), 201, 29), "@REPORTTYPE=HT_PROPSEQLISTOL0", "@reportrunref=1");
+
+			Assert.Equal(new object[] { 25.0, 60.0, 40.0 }, Column(rows, "P_VALUE"));
 		}
 
 		[Fact]

@@ -262,6 +262,10 @@ namespace CALVENEX.RS.Extensions.Tests
 
 			Assert.Equal(new object[] { "Core", "Berlin" }, Col(rows, "P_NAME"));
 			Assert.Equal(new object[] { "Core group", "Berlin group" }, Col(rows, "P_DESCR"));
+
+			// An empty IDLIST means all groups, as "All" does.
+			Dictionary<string, object> all = Assert.Single(Report(Data(Net(), Frame(), P("IDLIST", "")), "HT_GROUPLIST"));
+			Assert.Equal(new object[] { "All", "All" }, new[] { all["P_NAME"], all["P_DESCR"] });
 		}
 
 		[Fact]

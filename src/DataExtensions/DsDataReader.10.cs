@@ -578,14 +578,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         }
 
         /// <summary>
-        /// Builds HT_GROUPLIST. For "All" it returns one synthetic row named "All" instead of
-        /// querying the groups.
+        /// Builds HT_GROUPLIST. For "All" or an empty IDLIST it returns one synthetic row named
+        /// "All" instead of querying the groups.
         /// </summary>
         void GetGroupList()
         {
             String sGroups = "";
             getRunParameter("IDLIST", out sGroups, pParamList);
-            if (sGroups == "All")
+            if (sGroups == "" || sGroups == "All")
             {
                 // Create new DataColumn, set DataType, ColumnName and add to DataTable.
                 m_datatable = new DataTable("HT_GROUPLIST");

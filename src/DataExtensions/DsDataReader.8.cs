@@ -107,6 +107,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                     foreach (AttrObject pArchItem in pArchSeries)
                     {
+                        // The undefined archive mode fills the series with items that hold no value;
+                        // they give no row.
+                        if (pArchItem[aggrMode] == null || !(pArchItem[aggrMode]).GetType().IsValueType) continue;
+
                         m_dataRow = m_datatable.NewRow();
 
                         DateTime dt_local = (DateTime)pArchItem[1573];
@@ -431,8 +435,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                             bool is1Percentage = false;
                             string classIDUnit = "";
-                            // This adds entries to propIds2Units, so the dictionary must already
-                            // exist. Existing keys are overwritten with the poll-specific unit.
+                            // This rebuilds propIds2Units: the static units, overwritten with the
+                            // poll-specific ones.
                             setMappedUnitsByPollref(nodeid);
 
                             if (propIds2Units.ContainsKey(classid))
@@ -525,6 +529,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             cndFilter2[1613].neq("");
             cndFilter2[1621].eq(pollref);
 
+            // Each poll starts from the static units, so no poll keeps the units of the one before.
+            propIds2Units = null;
+            AssignStaticPropertyId2Unit();
+
             AttrVector pAttrList2 = srv.get(propFilter2, cndFilter2);
 
             foreach (AttrObject item in pAttrList2)
@@ -540,8 +548,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         }
 
         /// <summary>
-        /// Builds the static property-to-unit map once. Later calls return at once, so entries
-        /// added later by setMappedUnitsByPollref stay in place.
+        /// Builds the static property-to-unit map unless it is built. Later calls return at once, so
+        /// the entries setMappedUnitsByPollref adds for its poll stay in place.
         /// </summary>
         private void AssignStaticPropertyId2Unit()
         {

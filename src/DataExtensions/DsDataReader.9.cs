@@ -370,6 +370,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                   {
                     foreach (AttrObject aobj_item in seqResult)
                     {
+                      // Items without a value are skipped here as in the loop that emits the rows.
+                      if (aobj_item[aggregateMode] == null || !aobj_item[aggregateMode].GetType().IsValueType) continue;
                       double seqValue = (double)aobj_item[aggregateMode];
 
                       switch (operat)
@@ -451,7 +453,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     else
                     {
                       // A property with no DetailProp record under this poll reference gives no
-                      // rows at all; "continue" skips to the next property id in the entry.
+                      // rows at all; "continue" skips to the next property id in the entry, which
+                      // must not inherit this property's violation flag.
+                      thrshldViol = false;
                       continue;
                     }
                   }
