@@ -64,7 +64,7 @@ namespace CALVENEX.RS.Extensions
         /// Converts one property object. The casts fail if the server leaves a value out or sends
         /// another type, and such exceptions are rethrown unchanged.
         /// </summary>
-        internal static ManagedObjectProperty getManageObjectProperty(DsDataReader reader, NMDB.AttrObject obj)
+        internal static ManagedObjectProperty getManagedObjectProperty(DsDataReader reader, NMDB.AttrObject obj)
         {
             try
             {
@@ -230,7 +230,7 @@ namespace CALVENEX.RS.Extensions
                             "MO.Properties",
                             AttrID.MSG_PROP_MO_CLASS_ID);
 
-                AttrVector props = new NMDB.AttrVector();
+                AttrVector moObjects;
 
                 NMDB.AttrCndFilter condition = new AttrCndFilter();
                 // When getSoftwareInstalled is true, the condition stays empty and applies no type
@@ -240,43 +240,43 @@ namespace CALVENEX.RS.Extensions
 
                 if (nodeId.size() == 0)
                 {
-                    props = sb.get_objects(filter, condition);
+                    moObjects = sb.get_objects(filter, condition);
                 }
                 else
                 {
-                    AttrCndFilter filter2 = new AttrCndFilter();
-                    filter2[AttrID.NM_PROP_NODE_ID].is_in(nodeId);
+                    AttrCndFilter nodeCondition = new AttrCndFilter();
+                    nodeCondition[AttrID.NM_PROP_NODE_ID].is_in(nodeId);
 
-                    condition = condition.AND(filter2);
+                    condition = condition.AND(nodeCondition);
 
-                    props = sb.get_objects(filter, condition);
+                    moObjects = sb.get_objects(filter, condition);
                 }
 
-                foreach (NMDB.AttrObject prop in props)
+                foreach (NMDB.AttrObject moObject in moObjects)
                 {
-                    ManagedObjectInstance mop = new ManagedObjectInstance();
-                    mop.Id = (int)prop[AttrID.NM_PROP_ID];
-                    mop.Name = (string)prop[AttrID.NM_PROP_NAME];
-                    mop.Description = (string)prop[AttrID.NM_PROP_DESC];
-                    mop.Title = (string)prop[AttrID.NM_PROP_MO_TITLE];
-                    mop.AutoName = (string)prop[DsDBConstants.PROP_SI_IMPORT_TITLE];
-                    mop.Speed = (string)prop["SI.Speed"];
-                    mop.Connector = (string)prop["SI.Connector"];
-                    mop.Duplex = (string)prop["SI.Duplex"];
-                    mop.Vlan = (string)prop["SI.Vlan"];
-                    mop.Type = Convert.ToString(prop[AttrID.NM_PROP_OBJECT_TYPE]);
-                    mop.NodeId = (int)prop[AttrID.NM_PROP_NODE_ID];
-                    mop.NodeTitle = (string)prop["Ext.Node.title"];
-                    mop.MoGroups = (string)prop["Ext.OG.Names"];
+                    ManagedObjectInstance instance = new ManagedObjectInstance();
+                    instance.Id = (int)moObject[AttrID.NM_PROP_ID];
+                    instance.Name = (string)moObject[AttrID.NM_PROP_NAME];
+                    instance.Description = (string)moObject[AttrID.NM_PROP_DESC];
+                    instance.Title = (string)moObject[AttrID.NM_PROP_MO_TITLE];
+                    instance.AutoName = (string)moObject[DsDBConstants.PROP_SI_IMPORT_TITLE];
+                    instance.Speed = (string)moObject["SI.Speed"];
+                    instance.Connector = (string)moObject["SI.Connector"];
+                    instance.Duplex = (string)moObject["SI.Duplex"];
+                    instance.Vlan = (string)moObject["SI.Vlan"];
+                    instance.Type = Convert.ToString(moObject[AttrID.NM_PROP_OBJECT_TYPE]);
+                    instance.NodeId = (int)moObject[AttrID.NM_PROP_NODE_ID];
+                    instance.NodeTitle = (string)moObject["Ext.Node.title"];
+                    instance.MoGroups = (string)moObject["Ext.OG.Names"];
                     
                     // Each entry of "MO.Properties" is expected to be an AttrObject, and the cast
                     // fails if the value is not a vector.
-                    foreach (NMDB.AttrObject p in (NMDB.AttrVector)prop["MO.Properties"])
+                    foreach (NMDB.AttrObject p in (NMDB.AttrVector)moObject["MO.Properties"])
                     {
-                        mop.Properties.Add(ManagedObjectProperty.getManageObjectProperty(reader, p));
+                        instance.Properties.Add(ManagedObjectProperty.getManagedObjectProperty(reader, p));
                     }
                     
-                    instances.Add(mop);
+                    instances.Add(instance);
                 }
 
                 return instances;

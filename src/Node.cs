@@ -160,15 +160,13 @@ namespace CALVENEX.RS.Extensions
                 attrGetNode.Props(NMDB.AttrProp.NORMAL, nodeProps);
                 NMDB.AttrCndFilter attrCndNode = new NMDB.AttrCndFilter();
                 attrCndNode[NMDB.AttrProp.ID].eq(nodeid);
-                NMDB.AttrVector v_Node = new NMDB.AttrVector();
-                v_Node = shbNode.get_objects(attrGetNode, attrCndNode);
+                NMDB.AttrVector v_Node = shbNode.get_objects(attrGetNode, attrCndNode);
 
 
-                NMDB.AttrObject aoNode = new NMDB.AttrObject();
                 // Index zero assumes the ID condition matched a device; an unknown nodeid leaves
                 // the vector empty and the indexer fails, which surfaces through the rethrow
                 // below.
-                aoNode = (NMDB.AttrObject)v_Node[0];
+                NMDB.AttrObject aoNode = (NMDB.AttrObject)v_Node[0];
                 Node node = new Node();
                 node.Id = (int)aoNode[NMDB.AttrProp.ID];
                 node.Name = (string)aoNode[NMDB.AttrProp.NAME];
@@ -181,12 +179,12 @@ namespace CALVENEX.RS.Extensions
                 // GROUP_REF id and GROUP_PARENT_LIST.
                 foreach (NMDB.AttrObject o in (NMDB.AttrVector)aoNode[NMDB.AttrProp.GROUP_REF])
                 {
-                    var o1 = (NMDB.AttrVector)o[NMDB.AttrProp.GROUP_PARENT_LIST];
+                    var parentList = (NMDB.AttrVector)o[NMDB.AttrProp.GROUP_PARENT_LIST];
 
                     // The branches are tested in order, so a group whose parent list holds several
                     // of these values is filed only under the first match, with -10 taking
                     // precedence over -9, -3, -2 and -1.
-                    if (o1.Contains(-10))
+                    if (parentList.Contains(-10))
                     {
                         // Paths are appended with a trailing newline, so a device in two
                         // department groups ends up with two lines here; a category with no
@@ -194,20 +192,20 @@ namespace CALVENEX.RS.Extensions
                         node.Department += Group.GetGroupPath(srv, (int)o[NMDB.AttrProp.GROUP_REF]) + "\n";
 
                     }
-                    else if (o1.Contains(-9))
+                    else if (parentList.Contains(-9))
                     {
                         node.Location += Group.GetGroupPath(srv, (int)o[NMDB.AttrProp.GROUP_REF]) + "\n";
                     }
-                    else if (o1.Contains(-3))
+                    else if (parentList.Contains(-3))
                     {
                         node.FunctionGroup += Group.GetGroupPath(srv, (int)o[NMDB.AttrProp.GROUP_REF]) + "\n";
 
                     }
-                    else if (o1.Contains(-2))
+                    else if (parentList.Contains(-2))
                     {
                         node.CostCenter += Group.GetGroupPath(srv, (int)o[NMDB.AttrProp.GROUP_REF]) + "\n";
                     }
-                    else if (o1.Contains(-1))
+                    else if (parentList.Contains(-1))
                     {
                         node.CustomGroup += Group.GetGroupPath(srv, (int)o[NMDB.AttrProp.GROUP_REF]) + "\n";
                     }
@@ -273,7 +271,7 @@ namespace CALVENEX.RS.Extensions
                                         };
                 attrGetNode.Props(NMDB.AttrProp.NORMAL, nodeProps);
 
-                NMDB.AttrVector v_Node = new NMDB.AttrVector();
+                NMDB.AttrVector v_Node;
                 // With no filter, get_objects is called without a condition and every device is
                 // returned.
                 if (filterProp.size() == 0)
@@ -315,10 +313,10 @@ namespace CALVENEX.RS.Extensions
                         node.PollAddress = (string)aoNode[NMDB.AttrProp.ADDRESS];
                         node.MacAddress = (string)aoNode[NMDB.AttrProp.MAC_ADDRESS];
                         node.Groups = (string)aoNode[NMDB.AttrProp.GROUP_MEMBERSHIP_LIST];
-                        var grp = (NMDB.AttrVector)grpo[NMDB.AttrProp.GROUP_PARENT_LIST];
+                        var parentList = (NMDB.AttrVector)grpo[NMDB.AttrProp.GROUP_PARENT_LIST];
                   
                         //nodes.Department
-                        if (grp.Contains(-10))
+                        if (parentList.Contains(-10))
                         {
                             node.Department = Group.GetGroupPath(srv, (int)grpo[NMDB.AttrProp.GROUP_REF]);
                         }
@@ -327,7 +325,7 @@ namespace CALVENEX.RS.Extensions
                         }
 
                         //nodes.Location
-                        if (grp.Contains(-9))                           
+                        if (parentList.Contains(-9))                           
                         {
                             node.Location = Group.GetGroupPath(srv, (int)grpo[NMDB.AttrProp.GROUP_REF]);                           
                         }
@@ -336,21 +334,21 @@ namespace CALVENEX.RS.Extensions
                             node.Location = "not assigned";
                         }
 
-                        //noes.FunctionGroup
-                        if (grp.Contains(-3))
+                        //nodes.FunctionGroup
+                        if (parentList.Contains(-3))
                             node.FunctionGroup += Group.GetGroupPath(srv, (int)grpo[NMDB.AttrProp.GROUP_REF]);
                         else
                             node.FunctionGroup = "not assigned" ;
 
                         //nodes.CostCenter
-                        if (grp.Contains(-2))
+                        if (parentList.Contains(-2))
                             node.CostCenter = Group.GetGroupPath(srv, (int)grpo[NMDB.AttrProp.GROUP_REF]);
                         else
                             node.CostCenter = "not assigned";
 
                         //nodes.CustomGroup
-                        if (grp.Contains(-1))
-                            node.CustomGroup = (Group.GetGroupPath(srv, (int)grpo[NMDB.AttrProp.GROUP_REF]));
+                        if (parentList.Contains(-1))
+                            node.CustomGroup = Group.GetGroupPath(srv, (int)grpo[NMDB.AttrProp.GROUP_REF]);
                         else
                             node.CustomGroup = "not assigned";
 
