@@ -123,8 +123,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             List<DiscoveryScan> results = new List<DiscoveryScan>();
             SharedBuffer buffer = SharedBufferFactory.connect(dataReader.srv, "SharedBufferServerTopScan");
 
-            AttrGetFilter topScan = new AttrGetFilter();
-            topScan.Props(
+            AttrGetFilter topScanFilter = new AttrGetFilter();
+            topScanFilter.Props(
                 Search.PROPS.ID,
                 ATTR.NAME,
                 ATTR.DESCRIPTION,
@@ -149,7 +149,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             usermodel[ATTR.TOPTYPE].is_not_in(TopTypes.EXTRINSIC).Or();
 
             AttrVector objs = new AttrVector();
-            objs = buffer.get_objects(0, topScan, usermodel);
+            objs = buffer.get_objects(0, topScanFilter, usermodel);
 
             foreach (AttrObject topScanObj in objs)
             {
@@ -167,8 +167,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 scan.Endtime = dataReader.currentTimeZone.ToLocalTime(topScanObj[ATTR.TOPSTOPTIME]);
                 // The duration is taken from the raw stored times, not the converted local ones,
                 // so a daylight-saving change between start and stop does not shift it.
-                TimeSpan count = topScanObj[ATTR.TOPSTOPTIME] - topScanObj[ATTR.TOPSTARTTIME];
-                scan.Duration = count.TotalMilliseconds;
+                TimeSpan span = topScanObj[ATTR.TOPSTOPTIME] - topScanObj[ATTR.TOPSTARTTIME];
+                scan.Duration = span.TotalMilliseconds;
                 // Any type other than DISCOVER is labelled "Profile".
                 if ((int)topScanObj[ATTR.TOPTYPE] == TopTypes.DISCOVER)
                 {
@@ -196,19 +196,19 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                 foreach (AttrObject topactionobj in (AttrVector)topScanObj[ATTR.TOPACTIONS])
                 {
-                    DiscoveryScanTopActionDetail topactionr = new DiscoveryScanTopActionDetail();
-                    topactionr.Id = topactionobj[ATTR.ID];
-                    topactionr.Timeouts = topactionobj[ATTR.TIMEOUTS];
-                    topactionr.ActionId = topactionobj[ATTR.ACTION];
+                    DiscoveryScanTopActionDetail topAction = new DiscoveryScanTopActionDetail();
+                    topAction.Id = topactionobj[ATTR.ID];
+                    topAction.Timeouts = topactionobj[ATTR.TIMEOUTS];
+                    topAction.ActionId = topactionobj[ATTR.ACTION];
                     // Start and end come before Duration for the same reason as on the scan.
-                    topactionr.StartTime = dataReader.currentTimeZone.ToLocalTime(topactionobj[ATTR.TOPSTARTTIME]);
-                    topactionr.EndTime = dataReader.currentTimeZone.ToLocalTime(topactionobj[ATTR.TOPSTOPTIME]);
-                    TimeSpan count2 = topactionobj[ATTR.TOPSTOPTIME] - topactionobj[ATTR.TOPSTARTTIME];
-                    topactionr.Duration = count2.TotalMilliseconds;
-                    topactionr.Requests = topactionobj[ATTR.ATTEMPTS];
-                    topactionr.Errors = topactionobj[ATTR.ERRORS];
+                    topAction.StartTime = dataReader.currentTimeZone.ToLocalTime(topactionobj[ATTR.TOPSTARTTIME]);
+                    topAction.EndTime = dataReader.currentTimeZone.ToLocalTime(topactionobj[ATTR.TOPSTOPTIME]);
+                    TimeSpan actionSpan = topactionobj[ATTR.TOPSTOPTIME] - topactionobj[ATTR.TOPSTARTTIME];
+                    topAction.Duration = actionSpan.TotalMilliseconds;
+                    topAction.Requests = topactionobj[ATTR.ATTEMPTS];
+                    topAction.Errors = topactionobj[ATTR.ERRORS];
 
-                    scan.TopScanActions.Add(topactionr);
+                    scan.TopScanActions.Add(topAction);
                 }
 
                 results.Add(scan);
@@ -277,8 +277,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             set
             {
                 _duration = value;
-                TimeSpan count = _endTime - _startTime;
-                _durationString = String.Format("{0:D2}:{1:D2}:{2:D2}:{3:D3}", count.Hours, count.Minutes, count.Seconds, count.Milliseconds);
+                TimeSpan span = _endTime - _startTime;
+                _durationString = String.Format("{0:D2}:{1:D2}:{2:D2}:{3:D3}", span.Hours, span.Minutes, span.Seconds, span.Milliseconds);
             }
         }
 
