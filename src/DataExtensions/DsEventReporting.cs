@@ -187,9 +187,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         /// <summary>
         /// Fill dataRow details
         /// </summary>
-        /// <param name="o">Event Filter Attrobject</param>
+        /// <param name="eventFilter">Event Filter Attrobject</param>
         /// <param name="action">Event Action Attrobject</param>
-        private void fillEventActionDetails(AttrObject o, AttrObject action)
+        private void fillEventActionDetails(AttrObject eventFilter, AttrObject action)
         {
             // actionType picks which summary is built. actionTypeId is a different field, compared
             // against ACT_ACTION_SET. ACT_EXECUTE and ACT_ACTION_SET are both 1 but are matched
@@ -199,23 +199,23 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             //fill event filter details -> only for 1st actionSet or root actionset
             if (actionTypeId == ACT_ACTION_SET)
             {
-                reader.m_dataRow["P_ID"] = o[ATTR_ID];
+                reader.m_dataRow["P_ID"] = eventFilter[ATTR_ID];
                 // The display name gets the comment appended on a new line only when the comment
                 // is non-empty. Example: "Disk" with comment "x" gives "Disk\nComment:x".
-                reader.m_dataRow["P_DESCRIPTION"] = (o[ATTR_DISPLAY_NAME] + (((string)o[ATTR_COMMENT]) != "" ? "\nComment:" + (string)o[ATTR_COMMENT] : ""));
-                reader.m_dataRow["P_FILTER"] = o[ATTR_USE_ACTION_ID];
+                reader.m_dataRow["P_DESCRIPTION"] = (eventFilter[ATTR_DISPLAY_NAME] + (((string)eventFilter[ATTR_COMMENT]) != "" ? "\nComment:" + (string)eventFilter[ATTR_COMMENT] : ""));
+                reader.m_dataRow["P_FILTER"] = eventFilter[ATTR_USE_ACTION_ID];
 
-                reader.m_dataRow["P_COMMENT"] = (string)o[ATTR_COMMENT];
+                reader.m_dataRow["P_COMMENT"] = (string)eventFilter[ATTR_COMMENT];
 
-                reader.m_dataRow["P_MESSAGEMATCH"] = (string)o[ATTR_EVFILTER_MSG_MATCH];
-                reader.m_dataRow["P_GROUPMATCH"] = (string)o[ATTR_EVFILTER_GROUP_MATCH];
-                reader.m_dataRow["P_NAMEMATCH"] = (string)o[ATTR_EVFILTER_NAME_MATCH];
-                reader.m_dataRow["P_MO_GROUPMATCH"] = (string)o[ATTR_EVFILTER_INSTANCE_MATCH];
+                reader.m_dataRow["P_MESSAGEMATCH"] = (string)eventFilter[ATTR_EVFILTER_MSG_MATCH];
+                reader.m_dataRow["P_GROUPMATCH"] = (string)eventFilter[ATTR_EVFILTER_GROUP_MATCH];
+                reader.m_dataRow["P_NAMEMATCH"] = (string)eventFilter[ATTR_EVFILTER_NAME_MATCH];
+                reader.m_dataRow["P_MO_GROUPMATCH"] = (string)eventFilter[ATTR_EVFILTER_INSTANCE_MATCH];
 
             }
 
             //all actions in current actionset
-            reader.m_dataRow["P_FILTERID"] = o[ATTR_EVFILTER_FILTER_ID];
+            reader.m_dataRow["P_FILTERID"] = eventFilter[ATTR_EVFILTER_FILTER_ID];
 
             // For a log-event action the priority is stored raw, and its text uses isStatus false,
             // so values above 255 are shown as status: 1024 becomes "S" followed by the text for
@@ -233,8 +233,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 reader.m_dataRow["P_PRIORITY"] = action[ATTR_EVACTION_SET_STATUS];
                 reader.m_dataRow["P_PRIORITYSTRING"] = "Status:\n" + prioId2SevStr((int)action[ATTR_EVACTION_SET_STATUS]);
             }
-            reader.m_dataRow["P_FILTERACTIVE"] = o[ATTR_ACTIVE]; //filter activ
-            reader.m_dataRow["P_FILTERDISABLED"] = o[ATTR_DISABLED]; //filter disabled
+            reader.m_dataRow["P_FILTERACTIVE"] = eventFilter[ATTR_ACTIVE]; //filter activ
+            reader.m_dataRow["P_FILTERDISABLED"] = eventFilter[ATTR_DISABLED]; //filter disabled
             reader.m_dataRow["P_ACTIVE"] = action[ATTR_ACTIVE]; //action activ
 
             reader.m_dataRow["P_ACTIONID"] = action[ATTR_EVACTION_ACTION_ID];
@@ -242,7 +242,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             // This is the default summary. Any action type handled below overwrites it, so it
             // remains only for types that have no branch.
-            reader.m_dataRow["P_ACTIONCOMMENT"] = "Type-Id:" + actionType + "\t Ev.filtr-Id:" + (int)o[ATTR_ID];
+            reader.m_dataRow["P_ACTIONCOMMENT"] = "Type-Id:" + actionType + "\t Ev.filtr-Id:" + (int)eventFilter[ATTR_ID];
 
 
             if (actionType == ACT_EXECUTE)
@@ -859,9 +859,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             // One output row is produced per action, not per filter. A filter with an empty action
             // vector produces no rows.
-            foreach (AttrObject o in av)
+            foreach (AttrObject eventFilter in av)
             {
-                foreach (AttrObject action in (AttrVector)o[ATTR_ACTION])
+                foreach (AttrObject action in (AttrVector)eventFilter[ATTR_ACTION])
                 {
                     // A new row per action keeps the values of one action from leaking into the
                     // next, because fillEventActionDetails only sets the columns that apply to
@@ -869,12 +869,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     reader.m_dataRow = reader.m_datatable.NewRow();
 
                     // int.MaxValue marks an unset type and is shown as -1 in the report.
-                    if ((int)o[ATTR_TYPE] == int.MaxValue)
+                    if ((int)eventFilter[ATTR_TYPE] == int.MaxValue)
                         this.reader.m_dataRow["P_TYPE"] = -1;
                     else
-                        this.reader.m_dataRow["P_TYPE"] = o[ATTR_TYPE];
+                        this.reader.m_dataRow["P_TYPE"] = eventFilter[ATTR_TYPE];
                     
-                    fillEventActionDetails(o, action);
+                    fillEventActionDetails(eventFilter, action);
 
                     this.reader.m_datatable.Rows.Add(reader.m_dataRow);
                 }
