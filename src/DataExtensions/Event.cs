@@ -196,11 +196,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         eventStatus.Add(Convert.ToInt32(it.Trim()));
                     }
                 }
-                AttrCndFilter filter2 = new AttrCndFilter();
-                filter2[AttrID.NM_PROP_EVENT_STATUS].eq(eventStatus);
+                AttrCndFilter statusCondition = new AttrCndFilter();
+                statusCondition[AttrID.NM_PROP_EVENT_STATUS].eq(eventStatus);
 
                 // Both the time range and the status test must hold for an event to be returned.
-                condition = condition.AND(filter2);
+                condition = condition.AND(statusCondition);
 
 		        AttrVector eventObjects = new AttrVector();
 		        // connect to SBS and get events
