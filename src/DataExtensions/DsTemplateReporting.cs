@@ -293,14 +293,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     // query per template.
                     moTemplate.MoType = getMOTypeName(dataReader, (int)attribute[MoTemplateAttr.MO_TYPE]);
 
-                    var polldId = new AttrVector();
+                    var pollId = new AttrVector();
                     foreach (AttrObject a in (AttrVector)(attribute[MoTemplateAttr.POLL_CONF_TEMPLATE_ARR]))
                     {
                         // Poll template IDs are read from attribute 8598, as for the node
                         // template's members.
-                        polldId.Add((int)a[8598]);
+                        pollId.Add((int)a[8598]);
                     }
-                    moTemplate.PollTemplates = PollTemplate.getPollTemplates(dataReader, polldId);
+                    moTemplate.PollTemplates = PollTemplate.getPollTemplates(dataReader, pollId);
 
                     moTemplates.Add(moTemplate);
                 }
