@@ -165,13 +165,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			AttrCndFilter lContractEnd = new AttrCndFilter();
 			lContractEnd[NMDB.NMDBConst.ap_general_realized].ls(reader.dtEnd);
 			
-			AttrVector m_report = reader.srv.get(lGet, (lContract.AND(lContractEnd)));
+			AttrVector lGeneratedReports = reader.srv.get(lGet, (lContract.AND(lContractEnd)));
 			string lPropertyName="";
 			string lPropertyTitle="";
 			string lPropertyDescription="";
             string lRenderFormat = "";
             string lStatusMsg = "";
-			foreach (AttrObject gGeneratedReport in m_report)
+			foreach (AttrObject gGeneratedReport in lGeneratedReports)
 			{
                 // The status and attribute holders are reset for each report so values from the
                 // previous row do not carry over.
