@@ -44,8 +44,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // it does not depend on StartTime. Days are still dropped: 90061001 ms gives
                 // "01:01:01:001".
                 _duration = value;
-                TimeSpan s = new TimeSpan();
-                s = TimeSpan.FromMilliseconds(value);
+                TimeSpan s = TimeSpan.FromMilliseconds(value);
 
                 _durationString = String.Format("{0:D2}:{1:D2}:{2:D2}:{3:D3}", s.Hours, s.Minutes, s.Seconds, s.Milliseconds);
             }
@@ -154,9 +153,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             mon_gets.join(TopScanRequest, ATTR.TOPSCAN, topscan_gets, 1, new AttrCndFilter(), true);
 
             AttrCndFilter monitorfilter = new AttrCndFilter();
-            AttrVector objs = new AttrVector();
             // The empty condition filter applies no condition to the query.
-            objs = dataReader.srv.get(mon_gets, monitorfilter);
+            AttrVector objs = dataReader.srv.get(mon_gets, monitorfilter);
 
             foreach (AttrObject mons in objs)
             {

@@ -148,8 +148,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // Keeps only scans whose type is not EXTRINSIC.
             usermodel[ATTR.TOPTYPE].is_not_in(TopTypes.EXTRINSIC).Or();
 
-            AttrVector objs = new AttrVector();
-            objs = buffer.get_objects(0, topScanFilter, usermodel);
+            AttrVector objs = buffer.get_objects(0, topScanFilter, usermodel);
 
             foreach (AttrObject topScanObj in objs)
             {

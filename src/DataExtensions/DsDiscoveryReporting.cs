@@ -149,8 +149,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 				dataReader.m_datatable.Columns.Add("TopScanActionDurationString", typeof(string));
 				#endregion
 
-				List<DiscoveryScan> topScans = new List<DiscoveryScan>();
-				topScans = DiscoveryScan.getDiscoveryScans(dataReader);
+				List<DiscoveryScan> topScans = DiscoveryScan.getDiscoveryScans(dataReader);
 
 				#region Loop through the topscans
 				foreach (DiscoveryScan topScan in topScans)
@@ -231,8 +230,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 				dataReader.m_datatable.Columns.Add("Description", typeof(string));
 				#endregion
 
-				List<DiscoveryScanTopMonitorDetail> topMonitorDetails = new List<DiscoveryScanTopMonitorDetail>();
-				topMonitorDetails = DiscoveryScanTopMonitorDetail.getTopMonitorDetails(dataReader);
+				List<DiscoveryScanTopMonitorDetail> topMonitorDetails = DiscoveryScanTopMonitorDetail.getTopMonitorDetails(dataReader);
 
 				foreach (DiscoveryScanTopMonitorDetail topMonitor in topMonitorDetails)
 				{

@@ -915,9 +915,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 this.reader.m_datatable.Columns.Add("Site", typeof(string));
                 this.reader.m_datatable.Columns.Add("Address", typeof(string));
 
-                // The list created here is replaced at once by the result of getEvents.
-                List<Event> events = new List<Event>();
-                events = Event.getEvents(this.reader);
+                List<Event> events = Event.getEvents(this.reader);
 
                 foreach (Event evt in events)
                 {

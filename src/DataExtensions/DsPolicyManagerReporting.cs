@@ -45,8 +45,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("ThresholdsetItemColor", typeof(string));
 
                 // get poll templates
-                List<PollTemplate> pollTemplates = new List<PollTemplate>();
-                pollTemplates = PollTemplate.getPollTemplates(dataReader);
+                List<PollTemplate> pollTemplates = PollTemplate.getPollTemplates(dataReader);
 
                 foreach (PollTemplate pollTemplate in pollTemplates)
                 {
@@ -178,8 +177,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("ThresholdsetItemColor", typeof(string));
 
                 // get mo templates
-                List<MOTemplate> moTemplates = new List<MOTemplate>();
-                moTemplates = MOTemplate.getMOTemplates(dataReader);
+                List<MOTemplate> moTemplates = MOTemplate.getMOTemplates(dataReader);
 
                 foreach (MOTemplate moTemplate in moTemplates)
                 {
@@ -275,8 +273,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("ThresholdsetItemColor", typeof(string));
 
                 // get node templates
-                List<NodeTemplate> nodeTemplates = new List<NodeTemplate>();
-                nodeTemplates = NodeTemplate.getNodeTemplates(dataReader);
+                List<NodeTemplate> nodeTemplates = NodeTemplate.getNodeTemplates(dataReader);
 
                 foreach (NodeTemplate nodeTemplate in nodeTemplates)
                 {
@@ -359,8 +356,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("NodeGroupName", typeof(string));
 
                 // get node templates
-                List<NodeTemplate> nodeTemplates = new List<NodeTemplate>();
-                nodeTemplates = NodeTemplate.getNodeTemplates(dataReader);
+                List<NodeTemplate> nodeTemplates = NodeTemplate.getNodeTemplates(dataReader);
 
                 foreach (NodeTemplate nodeTemplate in nodeTemplates)
                 {
@@ -415,8 +411,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("ClassName", typeof(string));
 
                 // get node templates
-                List<NodeTemplate> nodeTemplates = new List<NodeTemplate>();
-                nodeTemplates = NodeTemplate.getNodeTemplates(dataReader);
+                List<NodeTemplate> nodeTemplates = NodeTemplate.getNodeTemplates(dataReader);
 
                 foreach (NodeTemplate nodeTemplate in nodeTemplates)
                 {
@@ -467,8 +462,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("MOGroupName", typeof(string));
 
                 // get mo templates
-                List<MOTemplate> moTemplates = new List<MOTemplate>();
-                moTemplates = MOTemplate.getMOTemplates(dataReader);
+                List<MOTemplate> moTemplates = MOTemplate.getMOTemplates(dataReader);
 
                 foreach (MOTemplate moTemplate in moTemplates)
                 {
@@ -518,8 +512,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 dataReader.m_datatable.Columns.Add("ClassName", typeof(string));
 
                 // get mo templates
-                List<MOTemplate> moTemplates = new List<MOTemplate>();
-                moTemplates = MOTemplate.getMOTemplates(dataReader);
+                List<MOTemplate> moTemplates = MOTemplate.getMOTemplates(dataReader);
 
                 foreach (MOTemplate moTemplate in moTemplates)
                 {
@@ -723,8 +716,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrCndFilter _condition = new AttrCndFilter();
             _condition[1].eq(ids);
 
-            AttrVector moGroups = new AttrVector();
-            moGroups = moGroupsApi.get_objects(0, _groupPropsFilter, _condition);
+            AttrVector moGroups = moGroupsApi.get_objects(0, _groupPropsFilter, _condition);
 
             foreach (AttrObject attr in moGroups)
             {
@@ -768,8 +760,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrCndFilter _condition = new AttrCndFilter();
             _condition[1].eq(ids);
 
-            AttrVector nodeClasses = new AttrVector();
-            nodeClasses = nmClassesApi.get_objects(0, _classPropsFilter, _condition);
+            AttrVector nodeClasses = nmClassesApi.get_objects(0, _classPropsFilter, _condition);
 
             foreach (AttrObject attr in nodeClasses)
             {

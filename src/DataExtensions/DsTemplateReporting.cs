@@ -93,7 +93,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 filter.Props(1, ObjTemplateAttr.NAME, ObjTemplateAttr.DESC, ObjTemplateAttr.TEMPLATE_ENABLED,
                             ObjTemplateAttr.OBJ_TEMPLATE_ARR, ObjTemplateAttr.POLL_CONF_TEMPLATE_ARR, ObjTemplateAttr.NODE_GROUP_ARR,
                             ObjTemplateAttr.NMCLASS_ARR, NmClassAttr.ID);
-                AttrVector aVector = new AttrVector();
+                AttrVector aVector;
 
                 // A null ids vector means no condition at all, not an empty match; an empty vector
                 // still takes the filtered path.
@@ -253,7 +253,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             MoTemplateAttr.MO_TYPE, MoTemplateAttr.POLL_CONF_TEMPLATE_ARR,
                             MoTemplateAttr.NMCLASS_ARR, MoTemplateAttr.MO_GROUP_ARR, NmClassAttr.ID);
 
-                AttrVector aVector = new AttrVector();
+                AttrVector aVector;
                 if (ids != null)
                 {
                     var cond = new AttrCndFilter();

@@ -202,9 +202,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // Both the time range and the status test must hold for an event to be returned.
                 condition = condition.AND(statusCondition);
 
-		        AttrVector eventObjects = new AttrVector();
 		        // connect to SBS and get events
-		        eventObjects = sb.get_objects(filter, condition);
+		        AttrVector eventObjects = sb.get_objects(filter, condition);
                 foreach (AttrObject e in eventObjects)
                 {
                     Event ev = new Event()
