@@ -50,8 +50,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 		/// </summary>
 		public Microsoft.ReportingServices.DataProcessing.IDataParameterCollection GetParameters()
 		{
-			DsDataParameterCollection dParmCol = new DsDataParameterCollection();
-			return dParmCol;
+			return new DsDataParameterCollection();
 		}
 
 		#region IDbCommand Members

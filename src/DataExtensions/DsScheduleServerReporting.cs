@@ -182,9 +182,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrCndFilter scTaskObjectCondition = new AttrCndFilter();
             scTaskObjectCondition[AttrID.NM_PROP_ID].is_in(ids);
             // query
-            AttrVector scTaskObjectDataSet = scTaskObjectSB.get_objects(filter: scTaskObjectFilter,condition: scTaskObjectCondition);
-        
-            return scTaskObjectDataSet;
+            return scTaskObjectSB.get_objects(filter: scTaskObjectFilter,condition: scTaskObjectCondition);
         }
         #endregion
     }
