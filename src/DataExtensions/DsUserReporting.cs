@@ -25,7 +25,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
 				// user data t9472: #1 id, #16 name, #9540 user level, #1376 group ids
 				AttrGetFilter filterUser = new AttrGetFilter();
-				filterUser.ObjectType = 9472;
+				filterUser.ObjectType = CinemaOTNode.O_USER;
 				filterUser.Props(1, 16, 9540, 1376);
 				filterUser.add_to_sortlist(16, NMDB.SORT.eSortAscending);
 				AttrVector vecUser = dataReader.srv.get(filterUser, new AttrCndFilter());
