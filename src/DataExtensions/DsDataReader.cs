@@ -259,10 +259,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 if (p.Value.ToString() != "")
                 {
                     reportuuid = new Guid(p.Value.ToString());
-                    logfile.infoLog("LoadDataset " + sReportType.ToString() + " with reportrunref " + iReportId.ToString() + " and UUID " + reportuuid.ToString() + " on " + this.srv.ToString() + " " + nmdbsrvname, LOG_CAT, "LoadDataset", 0);
+                    logfile.infoLog("LoadDataset " + sReportType + " with reportrunref " + iReportId.ToString() + " and UUID " + reportuuid.ToString() + " on " + this.srv.ToString() + " " + nmdbsrvname, LOG_CAT, "LoadDataset", 0);
                 }
             }
-            else logfile.infoLog("LoadDataset " + sReportType.ToString() + " with reportrunref " + iReportId.ToString() + " on " + this.srv.ToString() + " " + nmdbsrvname, LOG_CAT, "LoadDataset", 0);
+            else logfile.infoLog("LoadDataset " + sReportType + " with reportrunref " + iReportId.ToString() + " on " + this.srv.ToString() + " " + nmdbsrvname, LOG_CAT, "LoadDataset", 0);
 
             pParamList = new AttrVector();
             getRunParameterFromDB(iReportId, out pParamList, reportuuid);
@@ -634,14 +634,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 GetPropertyDataSetSingle();
             }
 
-            // N_AGGREGATION_ONLY is used here as the prefix length 10 ("HT_PROPSEQ"). The next 6
-            // characters are the destination and the node id starts at index 16. HT_PROPSEQHEALTH
-            // and HT_PROPSEQSINGLE are exactly 16 characters long, so they never reach this
-            // branch.
-            if ((sReportType.Length > 16) && (sReportType.Substring(0, N_AGGREGATION_ONLY) == "HT_PROPSEQ"))
+            // The prefix "HT_PROPSEQ" is 10 characters long. The next 6 characters are the
+            // destination and the node id starts at index 16. HT_PROPSEQHEALTH and
+            // HT_PROPSEQSINGLE are exactly 16 characters long, so they never reach this branch.
+            if ((sReportType.Length > 16) && (sReportType.Substring(0, 10) == "HT_PROPSEQ"))
             {
                 int iNodeid = Convert.ToInt32(sReportType.Substring(16, sReportType.Length - 16));
-                string sPropertyDestination = sReportType.Substring(N_AGGREGATION_ONLY, 6);
+                string sPropertyDestination = sReportType.Substring(10, 6);
                 GetPropertyDataSetSingle(iNodeid, sPropertyDestination);
             }
 
