@@ -81,7 +81,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 {
                     nodeId = System.Convert.ToInt32(idList);
                 }
-                Node calvenexNode = Node.getNode(srv, (int)nodeId);
+                Node calvenexNode = Node.getNode(srv, nodeId);
 
                 m_dataRow = m_datatable.NewRow();
                 m_dataRow["P_ID"] = calvenexNode.Id;
@@ -125,7 +125,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrGetFilter awetgetfilter = new AttrGetFilter();
             AttrCndFilter awetcndfilter = new AttrCndFilter();
 
-            awetgetfilter.ObjectType = 8224;
+            awetgetfilter.ObjectType = (int)OTYPE.ot_group;
             awetgetfilter.Props(1, 1589, 16, 1418);
             awetcndfilter[1].eq(parentRingIdVetor);
 
@@ -143,7 +143,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     AttrGetFilter awetgetfilter_Node = new AttrGetFilter();
                     AttrCndFilter awetcndfilter_Node = new AttrCndFilter();
 
-                    awetgetfilter_Node.ObjectType = 8192;
+                    awetgetfilter_Node.ObjectType = (int)OTYPE.ot_node;
                     awetgetfilter_Node.Props(1);
                     awetgetfilter_Node.add_to_sortlist(16, SORT.DESC);
                     awetcndfilter_Node[1].eq(ringChildIds);
@@ -365,7 +365,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             awetcndfilter[36908].contains(vctId);
 
-            AttrVector groups = (AttrVector)SPGlobal.get_objects(0, awetgetfilter, awetcndfilter);
+            AttrVector groups = SPGlobal.get_objects(0, awetgetfilter, awetcndfilter);
             AttrVector sortedGroups = new AttrVector();
             foreach (AttrObject ao in groups)
             {
@@ -404,7 +404,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrVector dataIds = new AttrVector();
             awetcndfilter[36908].contains(groupId);
 
-            AttrVector groups = (AttrVector)SPGlobal.get_objects(0, awetgetfilter, awetcndfilter);
+            AttrVector groups = SPGlobal.get_objects(0, awetgetfilter, awetcndfilter);
 
             foreach (AttrObject ao in groups)
             {
@@ -432,7 +432,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             cnd_1 = cnd_1.OR(cnd_2);
 
 
-            AttrVector groupPath = (AttrVector)SPGlobal.get_objects(0, awetgetfilter, cnd_1);
+            AttrVector groupPath = SPGlobal.get_objects(0, awetgetfilter, cnd_1);
 
             foreach (AttrObject ao in groupPath)
             {
@@ -458,7 +458,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 archiveView = Archive.connect(srv).create_av(8320, filter);
             else
                 archiveView = Archive.connect(srv).create_av(12800, filter);
-            var aoInfo = archiveView.info;
 
             AttrGetFilter propertyFilter = new AttrGetFilter();
             propertyFilter = propertyFilter.Props(1573);
@@ -469,7 +468,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrCndFilter toDateFilter = new AttrCndFilter();
             toDateFilter[1573].ls(EndTimeUtc);
 
-            int propTypes = 0;
+            int propValue = 0;
             int propWeight = 0;
             foreach (AttrObject arc in archiveView.info)
             {
@@ -488,14 +487,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 if ((int)arc[1] == 1312)
                 {
                     propertyFilter = propertyFilter.Props(1312);
-                    propTypes = 1312;
+                    propValue = 1312;
                 }
                 // The requested property is checked last, so when both 1312 and propId are present
                 // in the archive info, propId wins as the value column.
                 if ((int)arc[1] == propId)
                 {
                     propertyFilter = propertyFilter.Props(propId);
-                    propTypes = propId;
+                    propValue = propId;
                 }
             }
 
@@ -513,9 +512,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             {
                 // Rows whose value is missing or not a value type are skipped and count toward
                 // neither min, max nor the average.
-                if (rows[propTypes] != null && rows[propTypes].GetType().IsValueType)
+                if (rows[propValue] != null && rows[propValue].GetType().IsValueType)
                 {
-                    double nValue = (double)rows[propTypes];
+                    double nValue = (double)rows[propValue];
                     // The first usable value seeds min. Max is not seeded the same way and starts
                     // at 0, so for an all-negative series max stays 0.
                     if (nrow++ == 0) min = nValue;
@@ -544,19 +543,19 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // For 1597 the stored value lives in property 1312, which matches what
                 // getArchiveSeries selects for that view.
                 int sPropId = (propId == 1597) ? 1312 : propId;
-                int weigth = 0;
+                int propWeight = 0;
                 // Weight selection prefers 1592: the loop stops at once on it. 1559 is taken only
                 // if 1592 is not seen before the end.
                 foreach (int key in result.Keys)
                 {
                     if (key == 1592)
                     {
-                        weigth = key;
+                        propWeight = key;
                         break;
                     }
                     if (key == 1559)
                     {
-                        weigth = key;
+                        propWeight = key;
                     }
                 }
 
@@ -632,10 +631,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 {
                     if (aggregateFunction == 1794)
                     {
-                        if (weigth == 0 || sPropId == 0)
+                        if (propWeight == 0 || sPropId == 0)
                             return 0;
                         double sum = 0;
-                        double rows = 0;
+                        double totalWeight = 0;
                         foreach (AttrObject rowObj in series)
                         {
                             if (rowObj[sPropId] != null && rowObj[sPropId].GetType().IsValueType)
@@ -643,18 +642,18 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 double value = (double)rowObj[sPropId];
                                 if (unitPercent && (value < 0 || value > maxPercentageValue))
                                     continue;
-                                if (rowObj[weigth] != null && rowObj[weigth].GetType().IsValueType)
+                                if (rowObj[propWeight] != null && rowObj[propWeight].GetType().IsValueType)
                                 {
-                                    double weight = (double)rowObj[weigth];
+                                    double weight = (double)rowObj[propWeight];
                                     sum += value * weight;
-                                    rows += weight;
+                                    totalWeight += weight;
                                 }
                             }
                         }
                         // If no row had a usable weight, sum is also 0, so this fallback always
                         // yields 0. Out-of-range percent rows are still counted in series.Count.
-                        if (rows > 0)
-                            returnValue = sum / rows;
+                        if (totalWeight > 0)
+                            returnValue = sum / totalWeight;
                         else
                             returnValue = sum / series.Count;
                     }
@@ -669,8 +668,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             if (rowObj[sPropId] != null && rowObj[sPropId].GetType().IsValueType)
                             {
-                                double rowVal = (double)rowObj[sPropId];
-                                value += rowVal;
+                                value += (double)rowObj[sPropId];
                             }
                         }
                         returnValue = value;
@@ -682,7 +680,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
         private AttrVector getArchiveSeries(int pollId, int propId, out int pValue, bool getExtrema = false)
         {
-            AttrVector returnValue;
             AttrObject filter = new AttrObject();
             filter[1621] = pollId;
             if (propId != 1597)
@@ -702,7 +699,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 archiveView = Archive.connect(srv).create_av(8320, filter);
             else
                 archiveView = Archive.connect(srv).create_av(12800, filter);
-            var aoInfo = archiveView.info;
 
 
 
@@ -754,9 +750,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             toDateFilter = fromDateFilter.AND(toDateFilter);
 
             archiveView.load(propertyFilter, toDateFilter);
-            returnValue = archiveView.get_objects_at(0, archiveView.max_size);
-
-            return returnValue;
+            return archiveView.get_objects_at(0, archiveView.max_size);
         }
 
         private int GetUserTimeZoneId()
@@ -767,17 +761,17 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             awetcndfilter[9499].eq(getUserDataId());
             awetcndfilter[9574].eq("sys_gmtminoffset");
 
-            AttrVector iRez = srv.get(awetgetfilter, awetcndfilter);
+            AttrVector vecSettings = srv.get(awetgetfilter, awetcndfilter);
 
             // With no per-user offset setting, the lookup is repeated with user id 0, the
             // system-wide default.
-            if (iRez.Count == 0)
+            if (vecSettings.Count == 0)
             {
                 awetcndfilter[9499].eq(0);
-                iRez = srv.get(awetgetfilter, awetcndfilter);
+                vecSettings = srv.get(awetgetfilter, awetcndfilter);
             }
 
-            foreach (AttrObject ao in iRez)
+            foreach (AttrObject ao in vecSettings)
             {
                 awetgetfilter = new AttrGetFilter(9824);
                 awetcndfilter = new AttrCndFilter();
