@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using NMRCBase;
 using NMDB;
+using NMDatabaseInformationExtension;
 
 using Microsoft.ReportingServices.DataProcessing;
 
@@ -951,14 +952,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrGetFilter getFilter = new AttrGetFilter();
             AttrCndFilter cndFilter = new AttrCndFilter();
 
-            getFilter.ObjectType = 9490;
-            cndFilter[9636].eq(reportrunId);
+            getFilter.ObjectType = (int)NM.ObjectType.REPORTRUN;
+            cndFilter[(int)NM.reportruns.ID].eq(reportrunId);
 
             AttrVector v = srv.get(getFilter, cndFilter);
 
             for (int i = 0; i < v.size(); i++)
             {
-                switch ((string)((AttrObject)v[i])[16])
+                switch ((string)((AttrObject)v[i])[(int)NM.reportruns.REPORTPARNAME])
                 {
                     case "IDLIST":
                         // IDLIST is read as group ids when obj_type is "1" and as a single node id
@@ -968,23 +969,23 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             // Groups 
                             case "1":
-                                info = GetGroupNamesFromSB(Convert.ToString(((AttrObject)v[i])[1312]));
+                                info = GetGroupNamesFromSB(Convert.ToString(((AttrObject)v[i])[(int)NM.reportruns.REPORTPARVALUE]));
                                 break;
                             case "2":
-                                info = GetNodeNameFromSB(Convert.ToInt32(((AttrObject)v[i])[1312]));
+                                info = GetNodeNameFromSB(Convert.ToInt32(((AttrObject)v[i])[(int)NM.reportruns.REPORTPARVALUE]));
                                 break;
                             default:
                                 break;
                         }
                         break;
                     case "Status":
-                        status = (WMDL.ChangeHistFilter.HistStatus)Convert.ToInt32(((AttrObject)v[i])[1312]);
+                        status = (WMDL.ChangeHistFilter.HistStatus)Convert.ToInt32(((AttrObject)v[i])[(int)NM.reportruns.REPORTPARVALUE]);
                         break;
                     case "Source":
-                        source = (WMDL.Common.Source)Convert.ToInt32(((AttrObject)v[i])[1312]);
+                        source = (WMDL.Common.Source)Convert.ToInt32(((AttrObject)v[i])[(int)NM.reportruns.REPORTPARVALUE]);
                         break;
                     case "ot":
-                        objectType = (SB_CHANGE_HIST_OBJ_TYPE)Convert.ToInt32(((AttrObject)v[i])[1312]);
+                        objectType = (SB_CHANGE_HIST_OBJ_TYPE)Convert.ToInt32(((AttrObject)v[i])[(int)NM.reportruns.REPORTPARVALUE]);
                         break;
                     default:
                         break;
