@@ -190,10 +190,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             AttrVector groupIDs = this.getGroupSubGroupIds(groupid);
 
-            Int32 slmgroupid;
-            foreach (Int32 slmGrPid in groupIDs)
+            foreach (Int32 slmgroupid in groupIDs)
             {
-                slmgroupid = slmGrPid;
                 getSLMDetailAVObject(Slm, durationtype, slmgroupid, 0, slmTypeIDs, slmRuleIDs, true);
                 if (dispbvs == 1)
                 {
@@ -236,12 +234,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         private void getSLMDetailAVObject(CSlmAvail PAvail, Int32 durationtype, Int32 slmgroupid, Int32 slmbsnsviewid, AttrVector slmTypeIds, AttrVector slmRuleIds, Boolean addTitle)
         {
             String title = "";
-            String title2 = "";
+            String bvTitle = "";
             if (addTitle)
             {
                 if (slmbsnsviewid != 0)
                 {
-                    title2 = this.GetNodeNameFromSB(slmbsnsviewid);
+                    bvTitle = this.GetNodeNameFromSB(slmbsnsviewid);
                 }
 
                 if (slmgroupid != 0)
@@ -356,7 +354,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                     this.m_dataRow["P_VALUESTRING"] = (String)avData[(Int32)NM.slmdata.VALUESTRING];
                                     this.m_dataRow["P_VALUE"] = (Double)avData[(Int32)NM.slmdata.VALUE];
                                     this.m_dataRow["P_TITLE"] = title;
-                                    this.m_dataRow["P_BUSINESSVIEW"] = title2;
+                                    this.m_dataRow["P_BUSINESSVIEW"] = bvTitle;
 
                                     String color = "";
                                     switch ((Int32)avData[(Int32)NM.slmdata.THRESHOLD_EXCEEDED])
