@@ -70,7 +70,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 String sPollDisplayName;
                 foreach (AttrObject oPoll in vecPolls4Avail)
                 {
-                    sPollDisplayName = "";
                     sPollDisplayName = this.getMOsP_NAME((String)oPoll[(int)NMDB.PROPT.pt_name], (String)oPoll[(int)NMDB.PROPT.pt_instance]);
                     addDetailEntries(availObj, (String)oPoll[(int)NMDB.PROPT.pt_alias],
                                                                 "", "", "", ref PAvail,
@@ -151,12 +150,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // take last value: 
                 if (vecAll.size() > 0)
                 {
-                    var oRec1 = (AttrObject)vecAll[(vecAll.size() - 1)];
+                    var oLastRec = (AttrObject)vecAll[(vecAll.size() - 1)];
                     // History tables are queried in priority order (archiveyear first, history
                     // last) and each result is sorted by time. After merging, the last element is
                     // therefore the latest record of the last table that had rows in the window.
                     // An empty property string counts as 0.
-                    retVal += oRec1[(int)propId].ToString() == "" ? 0 : (Double)oRec1[(int)propId];
+                    retVal += oLastRec[(int)propId].ToString() == "" ? 0 : (Double)oLastRec[(int)propId];
                 }
             }
             return retVal;
@@ -184,8 +183,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         var match = rxpPriority.Match(pollName);
                         if (match.Success)
                         {
-                            var retval = Convert.ToInt32(match.Groups[1].Value);
-                            if (retval == priority)
+                            var pollPriority = Convert.ToInt32(match.Groups[1].Value);
+                            if (pollPriority == priority)
                             {
                                 vecPolls.push_back((int)oPoll[(int)NMDB.PROPT.pt_id]);
                                 // For a given priority, only the first matching poll is used. With
@@ -199,8 +198,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // -1 signals that no poll matched. Callers must test for it before treating the value
             // as a quantity.
             if (vecPolls.Count == 0) return -1;
-            var ret2 = getSLMPollProp(vecPolls, propId);
-            return ret2;
+            return getSLMPollProp(vecPolls, propId);
         }
 
         /// <summary>
@@ -235,15 +233,15 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             //// Get some Status Units 
             var vecStatusUnits = new AttrVector();
             var oGFilter = new AttrGetFilter();
-            var oCFilter22 = new AttrCndFilter();
-            oGFilter.ObjectType = 8192;
+            var oCFilter = new AttrCndFilter();
+            oGFilter.ObjectType = (int)OTYPE.ot_node;
             oGFilter.Props((int)PROPT.pt_collect, (int)PROPT.pt_members, (int)PROPT.pt_name);
             // slmgroupid must be a numeric string, or Convert.ToInt32 throws.
-            oCFilter22[36910].contains(Convert.ToInt32(group_id));
+            oCFilter[36910].contains(Convert.ToInt32(group_id));
             var sGetBusinessViews_ClientPart = SBNode.connect(srv);
-            var sGetBusinessViews_SharedFilterPart = sGetBusinessViews_ClientPart.create_ObjectFilter(oCFilter22);
+            var sGetBusinessViews_SharedFilterPart = sGetBusinessViews_ClientPart.create_ObjectFilter(oCFilter);
             var sGetBusinessViews_SharedIndexPart = sGetBusinessViews_SharedFilterPart.create_ObjectIndex((int)PROPT.pt_name);
-            vecStatusUnits = sGetBusinessViews_SharedIndexPart.get_objects(0, oGFilter, oCFilter22);
+            vecStatusUnits = sGetBusinessViews_SharedIndexPart.get_objects(0, oGFilter, oCFilter);
 
             var sGetPOllDetailInfo = SBPoll.connect(srv);
             foreach (AttrObject oSU in vecStatusUnits)
@@ -258,14 +256,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 }
                 var pollResult = new AttrVector();
                 oGFilter = new AttrGetFilter();
-                oCFilter22 = new AttrCndFilter();
-                oGFilter.ObjectType = 8320;
+                oCFilter = new AttrCndFilter();
+                oGFilter.ObjectType = (int)OTYPE.ot_poll;
                 oGFilter.Props((int)PROPT.pt_name);
-                oCFilter22[1569].eq(idBuisnessViews);
+                oCFilter[1569].eq(idBuisnessViews);
                 // Property 8564 must equal 2 in addition to matching the member ids.
-                oCFilter22[8564].eq(2);
+                oCFilter[8564].eq(2);
 
-                pollResult = sGetPOllDetailInfo.get_objects(0, oGFilter, oCFilter22);
+                pollResult = sGetPOllDetailInfo.get_objects(0, oGFilter, oCFilter);
                 if (sumUpPriorities) getSLMTcktData4Property(oSU, pollResult);
                 else
                 {
@@ -360,8 +358,6 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 m_dataRow["P_NAME"] = group_name;
                 m_dataRow["P_ID"] = i_id;
 
-                Double value;
-
                 // Each slice's end is a linear split of the OLE Automation date range, so the last
                 // slice (i == N_SERIES) ends exactly at EndTimeUtc. For example, with N_SERIES = 4
                 // over one day, i = 1 ends 6 hours after the start.
@@ -370,8 +366,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 // below works on UTC bounds.
                 m_dataRow["P_TIMESTAMP"] = this.currentTimeZone.ToLocalTime(oldTime);
                 availObj.CalcAvail(oldTime, tempTime, 1, i_id);
-                value = availObj.GetPercentage(1, i_id);
-                m_dataRow["P_VALUE"] = value;
+                m_dataRow["P_VALUE"] = availObj.GetPercentage(1, i_id);
                 m_datatable.Rows.Add(m_dataRow);
                 // The next slice starts where this one ended, so the slices cover the range
                 // without gaps or overlap.
@@ -472,8 +467,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             oGFilter.add_to_sortlist(16, NMDB.SORT.eSortAscending);
             oCFilter[(int)NMDB.PROPT.pt_id].eq(vecBVIds);
 
-            var vecHits1 = new AttrVector();
-            vecHits1 = srv.get(oGFilter, oCFilter);
+            var vecHits = srv.get(oGFilter, oCFilter);
 
             
             double groupPercentage = availObj.GetPercentage(1, iGroupId);
@@ -481,7 +475,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             string percentage;
             string name;
 
-            foreach (AttrObject o_Hit in vecHits1)
+            foreach (AttrObject o_Hit in vecHits)
             {
                 BVPercentage = availObj.GetPercentage(2, (int)o_Hit[(int)NMDB.PROPT.pt_id]);
 
@@ -749,8 +743,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         }
                         else
                         {
-                            string pollName = "";
-                            pollName = getMOsP_NAME((String)oPoll[(int)NMDB.PROPT.pt_name], (String)oPoll[(int)PROPT.pt_instance]);
+                            string pollName = getMOsP_NAME((String)oPoll[(int)NMDB.PROPT.pt_name], (String)oPoll[(int)PROPT.pt_instance]);
                             addDetailEntries(PAvail, name, sDescription, sContact, sLocation, ref dNodePercentage,
                             (Int32)oPoll[(int)NMDB.PROPT.pt_id],
                                                 pollName,
