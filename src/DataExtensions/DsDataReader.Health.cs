@@ -41,8 +41,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                     };
                 double weightsSum = 0;
                 foreach (double val in weights) {
-                    var v = (double)val;
-                    weightsSum += v;
+                    weightsSum += val;
                 }
                 
                 double value = 0;
@@ -70,7 +69,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     // Only the property read here is fetched. Its nested vector replaces the query
                     // result and is scanned below for threshold definitions.
                     filter.Props(1564);
-                    cndFilter[RT.WMCL.AttrMap.APAP_IDENT].eq(Convert.ToInt32(pollID));
+                    cndFilter[RT.WMCL.AttrMap.APAP_IDENT].eq(pollID);
                     vector = buf.get_objects(0, filter, cndFilter);
                     // If no poll object matches, the empty result stays in vector and no
                     // thresholds are found.
@@ -84,7 +83,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                     // The aggregated value is summed across the group's poll items. The per-sample
                     // penalties below are applied to valueAtDate separately.
-                    getAggregatedValuesFromSeries(pollID, queryId, out double aggregatedValue, out double dMax, out double dMin, out double dAvg);
+                    getAggregatedValuesFromSeries(pollID, queryId, out double aggregatedValue, out double dMin, out double dMax, out double dSum);
                     value += aggregatedValue;
                     IDictionary<NMDB.SEVERITY, double> severityValues = new Dictionary<NMDB.SEVERITY, double>();
                     double compareWeight = 1;
@@ -136,24 +135,24 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     // The keys of valueAtDate form the time grid the callers built. Dictionary
                     // enumeration order is used as is, and the walk below assumes ascending times.
                     List<DateTime> sortList = new List<DateTime>(this.valueAtDate.Keys);
-                    DateTime tmp = DateTime.UtcNow;
-                    DateTime tmp2 = DateTime.UtcNow;
+                    DateTime gridTime = DateTime.UtcNow;
+                    DateTime bucketTime = DateTime.UtcNow;
                     int iCurSampleIdx = 0;
 
                     // The list must not be empty, or indexing [0] throws. Callers always fill at
                     // least one grid point first.
-                    tmp2 = sortList[0];
-                    tmp = tmp2;
+                    bucketTime = sortList[0];
+                    gridTime = bucketTime;
 
                     // first Sample
                     int sampleIdx = 0;
                     int idxReset = 0;
                     int myValueCountSumSeries = 0;
-                    int loopCount = 0;
-                    NMDB.AttrVector iSample = getArchiveSeries(pollID, queryId, out loopCount, false);
+                    int valueColumn = 0;
+                    NMDB.AttrVector vecSamples = getArchiveSeries(pollID, queryId, out valueColumn, false);
 
                     // setSlaValues
-                    foreach (NMDB.AttrObject sample in iSample) {
+                    foreach (NMDB.AttrObject sample in vecSamples) {
                         // Groups after index 3 (the 1597 and 13312 groups, or later ones) add only
                         // their aggregated value. They never take part in per-sample penalties.
                         if (l > 3) {
@@ -161,20 +160,21 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         }
 
                         DateTime sampDate = (DateTime)sample[1573];
-                        // A sample that lies exactly on a grid point is booked to tmp2 unchanged.
-                        // Otherwise tmp2 becomes the last grid point before the sample, and
-                        // iCurSampleIdx moves forward to the first grid point at or after it.
+                        // A sample that lies exactly on a grid point is booked to bucketTime
+                        // unchanged. Otherwise bucketTime becomes the last grid point before the
+                        // sample, and iCurSampleIdx moves forward to the first grid point at or
+                        // after it.
                         if (!this.valueAtDate.ContainsKey(sampDate)) {
-                            if (tmp < sampDate) {
-                                tmp2 = tmp;
+                            if (gridTime < sampDate) {
+                                bucketTime = gridTime;
                                 // Once the grid is exhausted, the remaining later samples are
                                 // dropped for this poll item.
                                 if (iCurSampleIdx >= sortList.Count) {
                                     break;
                                 }
                                 do {
-                                    tmp = sortList[iCurSampleIdx];
-                                    if (tmp >= sampDate) {
+                                    gridTime = sortList[iCurSampleIdx];
+                                    if (gridTime >= sampDate) {
                                         break;
                                     }
                                 }
@@ -189,11 +189,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                         double doubleVal = 0;
 
-                        // The value is read from the current sample at column loopCount, as
+                        // The value is read from the current sample at column valueColumn, as
                         // returned by getArchiveSeries.
-                        if (iSample.Count > sampleIdx) {
-                            NMDB.AttrObject s = sample;
-                            doubleVal = (double)s[loopCount];
+                        if (vecSamples.Count > sampleIdx) {
+                            doubleVal = (double)sample[valueColumn];
 
                             myValueCountSumSeries++;
 
@@ -202,7 +201,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 // take the full weight share off the bucket. Example with weight
                                 // 0.4 and two poll items: each bad sample subtracts 0.2.
                                 if (doubleVal < 0 || doubleVal > this.maxPercentageValue) {
-                                    this.valueAtDate[tmp2] +=
+                                    this.valueAtDate[bucketTime] +=
                                         ((weights[l] * -1) / spltPollIDs.GetUpperBound(0));
                                 } else {
                                     // With state thresholds present, the percentage is replaced by
@@ -224,7 +223,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                     // Penalty is weight × value% / item count. Example with weight
                                     // 0.4, value 50 and two items: 0.4 × 0.01 × 50 / 2 = 0.1 taken
                                     // off the bucket.
-                                    this.valueAtDate[tmp2] +=
+                                    this.valueAtDate[bucketTime] +=
                                             (weights[l] * 0.01 * -doubleVal) / spltPollIDs.GetUpperBound(0);
                                 }
                             } else {
@@ -238,7 +237,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                     // sample of 50 ms: 0.25.
                                     sampVal = 1d - (compareWeight - doubleVal) / compareWeight;
                                 }
-                                this.valueAtDate[tmp2] +=
+                                this.valueAtDate[bucketTime] +=
                                     (weights[l] * -sampVal) / spltPollIDs.GetUpperBound(0);
 
                                 // Kept as a percentage so it can be averaged per sample after the
@@ -319,25 +318,25 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             filter.Props(AttrMap.APAP_IDENT);
 
-            string sListEnabled = "";
+            string sInterfaceEnabled = "";
             string sMemoryEnabled = "";
             string sProcessorEnabled = "";
-            string sInterfaceEnabled = "";
+            string sPortEnabled = "";
 
             // Interface items are included only when dispInterface is present and "1". Memory,
             // processor and port default to included when their parameter is absent, and are
             // included only for "1" when it is given.
-            bool intFound = this.getRunParameter("dispInterface", out sListEnabled,
+            bool intFound = this.getRunParameter("dispInterface", out sInterfaceEnabled,
                                 this.pParamList);
             bool memoryFound = this.getRunParameter("dispMemory",
                                         out sMemoryEnabled, this.pParamList);
             bool cpuFound = this.getRunParameter("dispProcessor",
                                         out sProcessorEnabled, this.pParamList);
             bool portFound = this.getRunParameter("dispPort",
-                                        out sInterfaceEnabled, this.pParamList);
+                                        out sPortEnabled, this.pParamList);
 
             List<int> list = new List<int>();
-            if (intFound && sListEnabled == "1") {
+            if (intFound && sInterfaceEnabled == "1") {
                 list.Add(RT.WMCL.AttrMap.APQT_INTERFACE);
             }
             if (memoryFound) {
@@ -356,7 +355,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
 
             if (portFound) {
-                if (sInterfaceEnabled == "1") {
+                if (sPortEnabled == "1") {
                     list.Add(RT.WMCL.AttrMap.APQT_HOST);
                 }
             } else {
@@ -365,7 +364,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             // The host and classification conditions stay set while the query-type condition at
             // 37115 is replaced on each pass of the loop.
-            cndFilter[AttrMap.APAP_HOST_ID].eq(Convert.ToInt32(iNodeId));
+            cndFilter[AttrMap.APAP_HOST_ID].eq(iNodeId);
             cndFilter[AttrMap.APAP_CLASSIFY].eq((int)RT.WMCL.AttrMap.APCT_RESPONSE_TIME);
 
             // get all downdetect items
@@ -487,9 +486,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             int[] iDescriptorArray;
 
-            string sListEnabled = "";
+            string sInterfaceEnabled = "";
 
-            bool intFound = this.getRunParameter("dispInterface", out sListEnabled,
+            bool intFound = this.getRunParameter("dispInterface", out sInterfaceEnabled,
                                 this.pParamList);
 
             // Interface is added whenever dispInterface is present, whatever its value, unlike the
@@ -510,7 +509,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
 
 
-            cndFilter[AttrMap.APAP_HOST_ID].eq(Convert.ToInt32(iNodeId));
+            cndFilter[AttrMap.APAP_HOST_ID].eq(iNodeId);
             cndFilter[AttrMap.APAP_CLASSIFY].eq((int)RT.WMCL.AttrMap.APCT_RESPONSE_TIME);
             //loop queryid array
             for (int i = 0; i <= iDescriptorArray.GetUpperBound(0); i++) {
@@ -519,8 +518,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 string tmpIdList = "";
                 if(vector.size() > 0) {
                     NMDB.AttrObject attrObject = (NMDB.AttrObject)vector[0];
-                    NMDB.AttrVector av2 = (NMDB.AttrVector)attrObject[12343];
-                    foreach (NMDB.AttrObject o in av2) {
+                    NMDB.AttrVector vecValueDefs = (NMDB.AttrVector)attrObject[12343];
+                    foreach (NMDB.AttrObject o in vecValueDefs) {
                         int ivalType = (int)(o[RT.WMCL.AttrMap.APAP_VALTYPE]);
                         // The group's first element (its query id) is the value type of the first
                         // state or state-string definition. A descriptor without one adds no
@@ -543,7 +542,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
 
             cndFilter.clear();
-            cndFilter[AttrMap.APAP_HOST_ID].eq(Convert.ToInt32(iNodeId));
+            cndFilter[AttrMap.APAP_HOST_ID].eq(iNodeId);
             cndFilter[AttrMap.APAP_NODE_ICMP_ENABLED].eq(true);
             vector = buf.get_objects(0, filter, cndFilter);
             // The 1597 and 13312 groups are always appended, with ";0" when empty. Every ident
@@ -558,7 +557,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             }
 
             cndFilter.clear();
-            cndFilter[AttrMap.APAP_HOST_ID].eq(Convert.ToInt32(iNodeId));
+            cndFilter[AttrMap.APAP_HOST_ID].eq(iNodeId);
             cndFilter[262].eq((int)RT.WMCL.AttrMap.APQT_PORT_ADAP);
             vector = buf.get_objects(0, filter, cndFilter);
             pollIdList += ",13312";
@@ -648,7 +647,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             double pollItemPercentageSum = 0;
             int countVal = 0;
-            int countValNotAny = 0;
+            int countValAny = 0;
             foreach(int iVal in vector){
                 m_dataRow = m_datatable.NewRow();
                 m_dataRow["P_NAME"] = sName.Trim();
@@ -665,7 +664,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 DateTime dt =
                         DateTime.FromOADate(
                                 StartTimeUtc.ToOADate() +
-                                    ((double)countValNotAny++ / 300) *
+                                    ((double)countValAny++ / 300) *
                                         (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate()));
                 m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(dt);
                 double compareConstant = 1;
