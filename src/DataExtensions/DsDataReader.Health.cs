@@ -616,13 +616,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             if (this.doComputeHealthFactor && vector.Count > 0) {
                 this.valueAtDate = new Dictionary<DateTime, double>();
                 for (int i = 0; i < N_SERIES; i++) {
-                    // Grid points are StartTimeUtc + i/300 of the range. The same formula is used
-                    // for the row timestamps below, so ContainsKey matches exact keys. Changing
-                    // the divisor in one place breaks the lookup.
+                    // Grid points are StartTimeUtc + i/N_SERIES of the range. The same formula is
+                    // used for the row timestamps below, so ContainsKey matches exact keys.
+                    // Changing the divisor in one place breaks the lookup.
                     DateTime dt = 
                         DateTime.FromOADate(
                                 StartTimeUtc.ToOADate() +
-                                    ((double)i / 300) *
+                                    ((double)i / N_SERIES) *
                                         (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate()));
                     this.valueAtDate[dt] = 1;
                 }
@@ -637,7 +637,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     DateTime dt =
                         DateTime.FromOADate(
                                 StartTimeUtc.ToOADate() +
-                                    ((double)i / 300) *
+                                    ((double)i / N_SERIES) *
                                         (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate()));
                     this.valueAtDate[dt] = 1;
                 }
@@ -664,7 +664,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 DateTime dt =
                         DateTime.FromOADate(
                                 StartTimeUtc.ToOADate() +
-                                    ((double)countValAny++ / 300) *
+                                    ((double)countValAny++ / N_SERIES) *
                                         (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate()));
                 m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(dt);
                 double compareConstant = 1;
@@ -729,7 +729,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 DateTime dt =
                     DateTime.FromOADate(
                             StartTimeUtc.ToOADate() +
-                                ((double)i / 300) *
+                                ((double)i / N_SERIES) *
                                     (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate()));
                 this.valueAtDate[dt] = 1;
             }
@@ -755,7 +755,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 DateTime dt =
                         DateTime.FromOADate(
                                 StartTimeUtc.ToOADate() +
-                                    ((double)countValAny++ / 300) *
+                                    ((double)countValAny++ / N_SERIES) *
                                         (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate()));
                 m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(dt);
                 double compareConstant = 1;
