@@ -60,7 +60,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                 // get dynamic and static members of this BV
 
-                pFilter.ObjectType = 8192;
+                pFilter.ObjectType = (int)OTYPE.ot_node;
                 pFilter.Props(8577, new ValueType[] { 8576, 1330 });
                 pCond[1].eq(Convert.ToInt32(sIds[i]));
 
@@ -104,7 +104,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     pFilter.clear();
                     pCond.clear();
 
-                    pFilter.ObjectType = 8192;
+                    pFilter.ObjectType = (int)OTYPE.ot_node;
                     pFilter.Props(1, new ValueType[] { 1330, 
                         17, 37026,37028,37325});
                     // All dynamic members are fetched in one query by passing the whole id vector
@@ -114,23 +114,23 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     nodeVector = sb.get_objects(0, pFilter, pCond);
                     nodeVector.sort(new ObjectPred(1330));
 
-                    foreach (AttrObject program in nodeVector)
+                    foreach (AttrObject member in nodeVector)
                     {
                         m_dataRow = m_datatable.NewRow();
                         m_dataRow["P_ID"] = Convert.ToInt32(sIds[i]);
                         m_dataRow["P_BUSNAME"] = sBVname;
-                        m_dataRow["P_NAME"] = (string)program[1330];
-                        m_dataRow["P_DESCR"] = (string)program[17];
-                        m_dataRow["P_CONTACT"] =(string)program[37026];
-                        m_dataRow["P_LOCATION"] =(string)program[37028]; 
+                        m_dataRow["P_NAME"] = (string)member[1330];
+                        m_dataRow["P_DESCR"] = (string)member[17];
+                        m_dataRow["P_CONTACT"] =(string)member[37026];
+                        m_dataRow["P_LOCATION"] =(string)member[37028]; 
 
                         // The node type property 7 is shown as a system view and 4 as a business
                         // view; every other value is shown as a plain node.
-                        if ((int)program[37325] == 7)
+                        if ((int)member[37325] == 7)
                         {
                             m_dataRow["P_TYPE"] = "System Views";
                         }
-                        else if((int)program[37325] == 4)
+                        else if((int)member[37325] == 4)
                         {
                             m_dataRow["P_TYPE"] = "Business Views";
                         }
@@ -161,13 +161,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         nodeVector = sb2.get_objects(0, pFilter, pCond);
                         nodeVector.sort(new ObjectPred(1330));
 
-                        foreach (AttrObject program in nodeVector)
+                        foreach (AttrObject member in nodeVector)
                         {
                             m_dataRow = m_datatable.NewRow();
                             m_dataRow["P_ID"] = Convert.ToInt32(sIds[i]);
                             m_dataRow["P_BUSNAME"] = sBVname;
-                            m_dataRow["P_NAME"] = (string)program[1330];
-                            m_dataRow["P_DESCR"] = (string)program[17];
+                            m_dataRow["P_NAME"] = (string)member[1330];
+                            m_dataRow["P_DESCR"] = (string)member[17];
                             m_dataRow["P_CONTACT"] = "";
                             m_dataRow["P_LOCATION"] = ""; 
                             m_dataRow["P_TYPE"] = "Managed Objects";
@@ -237,8 +237,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             for (iBV = 0; iBV <= IDs.GetUpperBound(0); iBV++)
             {
                 // Nodename
-                string sNodeName = "";
-                sNodeName= GetNodeNameFromSB(Convert.ToInt32(IDs[iBV]));
+                string sNodeName = GetNodeNameFromSB(Convert.ToInt32(IDs[iBV]));
 
                 foreach (AttrObject elem in DateVector)
                 {
@@ -443,7 +442,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     states = pAvail.GetAvailStates(2, Convert.ToInt32(IDs[iBV]));
                 }
 
-                DateTime datetime = DateTime.Now;
+                DateTime dtLast = DateTime.Now;
                 int n = 0;
                 foreach (AttrObject avstate in states)
                 {
@@ -451,26 +450,26 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     m_dataRow["P_ID"] = Convert.ToInt32(IDs[iBV]);
                     m_dataRow["P_BUSNAME"] = GetNodeNameFromSB(Convert.ToInt32(IDs[iBV]));
 
-                    DateTime installed;
+                    DateTime dt;
                     if (interpolated)
                     {
                         // Spreads the resampled points evenly over the range in OLE date units,
                         // e.g. with N_SERIES 100 the 25th point (n = 25) lands a quarter of the
                         // way from start to end.
-                        installed = DateTime.FromOADate(StartTimeUtc.ToOADate() + ((n++ / (double)N_SERIES) * (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate())));
+                        dt = DateTime.FromOADate(StartTimeUtc.ToOADate() + ((n++ / (double)N_SERIES) * (EndTimeUtc.ToOADate() - StartTimeUtc.ToOADate())));
                     }
                     else
                     {
-                        installed = (DateTime)avstate[1633];
+                        dt = (DateTime)avstate[1633];
                         // A state that starts exactly where the previous one ended is moved 5
                         // seconds later, so the end row of the previous state and the start row of
                         // this one don't share a timestamp on the chart.
-                        if (installed== datetime)
+                        if (dt== dtLast)
                         {
-                            installed = installed.AddSeconds(5);
+                            dt = dt.AddSeconds(5);
                         }
                     }
-                    m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(installed);
+                    m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(dt);
                     m_dataRow["P_NAVAIL"] = availResult;
                     m_dataRow["P_SAVAIL"] = FormatStrAvailabilityValue(availResult);
 
@@ -496,8 +495,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         m_dataRow["P_BUSNAME"] = GetNodeNameFromSB(Convert.ToInt32(IDs[iBV]));
                         m_dataRow["P_NAVAIL"] = availResult;
                         m_dataRow["P_SAVAIL"] = FormatStrAvailabilityValue(availResult);
-                        datetime = installed = (DateTime)avstate[1634];
-                        m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(installed);
+                        dtLast = dt = (DateTime)avstate[1634];
+                        m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(dt);
                         m_dataRow["P_VALUE"] = state;
                         m_datatable.Rows.Add(m_dataRow);
                     }
@@ -654,15 +653,15 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         /// </summary>
         private void getAvailGroups(CSlmAvail PAvail, AttrVector groupVector, int nIdParent, int nIndent, string sParents, double dTotalAvail, bool bCheckId, int nId, bool SLMavail = false, bool showNodes = true)
         {
-            foreach (AttrObject Group1 in groupVector)
+            foreach (AttrObject oGroup in groupVector)
             {
-                if ((bCheckId == false && (int)Group1[1589] == nIdParent) ||
-                    (bCheckId == true && (int)Group1[1] == nId))
+                if ((bCheckId == false && (int)oGroup[1589] == nIdParent) ||
+                    (bCheckId == true && (int)oGroup[1] == nId))
                 {
-                    string sName = Group1[1418].ToString();
-                    string sFullName = sParents + sName.Trim() + Group1[16] + '/';
+                    string sName = oGroup[1418].ToString();
+                    string sFullName = sParents + sName.Trim() + oGroup[16] + '/';
 
-                    double dAvail = PAvail.GetPercentage(1, (int)Group1[1]);
+                    double dAvail = PAvail.GetPercentage(1, (int)oGroup[1]);
 
                     string sAvailBar = "";
                     // The bar length follows the overall total passed in, not this group: 50
@@ -711,16 +710,16 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     {
                         if (showNodes == true)
                         {
-                            GetAvailBVSum((int)Group1[1], sFullName.Trim());
+                            GetAvailBVSum((int)oGroup[1], sFullName.Trim());
                         }
-                        getAvailGroups(PAvail, groupVector, (int)Group1[1], nIndent + 1, sFullName, dTotalAvail, false, 0, true, false);
+                        getAvailGroups(PAvail, groupVector, (int)oGroup[1], nIndent + 1, sFullName, dTotalAvail, false, 0, true, false);
                     }
                     else
                     {
-                        GetAvailNodeSum((int)Group1[1], sFullName.Trim());
+                        GetAvailNodeSum((int)oGroup[1], sFullName.Trim());
                         iUniqueId++;
 
-                        getAvailGroups(PAvail, groupVector, (int)Group1[1], nIndent + 1, sFullName, dTotalAvail, false, 0, false, true);
+                        getAvailGroups(PAvail, groupVector, (int)oGroup[1], nIndent + 1, sFullName, dTotalAvail, false, 0, false, true);
                     }
                 }
             }
@@ -736,16 +735,16 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             availInit(ref PAvail);
 
             PAvail.CalcAvail(StartTimeUtc, EndTimeUtc, 2, iNodeId);
-            AttrVector Members = (AttrVector)PAvail.GetIds(3);
+            AttrVector Members = PAvail.GetIds(3);
 
             AttrGetFilter Filter = new AttrGetFilter();
             Filter.clear();
 
-            Filter.ObjectType = 8320;
+            Filter.ObjectType = (int)OTYPE.ot_poll;
             Filter.Props(1, new ValueType[] { 1330, 1592, 8322, 36969, 36968, 8322 });
 
             SharedBuffer pBuffer = SharedBufferFactory.connect(srv, "SharedBufferServerPoll");
-            AttrVector PollObjects = (AttrVector)pBuffer.get_objects(Members, Filter);
+            AttrVector PollObjects = pBuffer.get_objects(Members, Filter);
 
             double dNodeAvail = PAvail.GetPercentage(2, iNodeId);
 
@@ -781,11 +780,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             availInit(ref PAvail); 
 
             PAvail.CalcAvail(StartTimeUtc, EndTimeUtc, 1, iGroupId);
-            AttrVector Members = (AttrVector)PAvail.GetIds(2);
+            AttrVector Members = PAvail.GetIds(2);
 
             AttrGetFilter Filter = new AttrGetFilter();
             AttrCndFilter Cond = new AttrCndFilter();
-            Filter.ObjectType = 8192;
+            Filter.ObjectType = (int)OTYPE.ot_node;
             Filter.Props(1, new ValueType[] { 16, 1592, 1329, 17 });
             Filter.add_to_sortlist(16, SORT.SORT_UP);
             Cond[1].eq(Members);
