@@ -615,7 +615,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             son1 = (AttrObject)attrNodes[0];
                             strInterface = son1[(int)NsAttributes.NF_IFNAME].ToString();
-                            getSubnetText1(attrNodes, out strSubaddrText1, out strSubaddrText2);
+                            getSubnetText(attrNodes, out strSubaddrText1, out strSubaddrText2);
                         }
 
                         iInterface1 = (Int32)o1[(int)NsAttributes.NF_INPUT_INT];
@@ -638,7 +638,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             son2 = (AttrObject)attrNodes[0];
                             strInterface = son2[(int)NsAttributes.NF_IFNAME].ToString();
-                            getSubnetText1(attrNodes, out strSubaddrText1, out strSubaddrText2);
+                            getSubnetText(attrNodes, out strSubaddrText1, out strSubaddrText2);
                         }
                         if (strSubaddrText1 == "")
                             strSubaddrText1 = "IF " + ((Int32)o1[(int)NsAttributes.NF_OUTPUT_INT]).ToString();
@@ -882,7 +882,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             son1 = (AttrObject)attrNodes[0];
                             strInterface = son1[(int)NsAttributes.NF_IFNAME].ToString();
-                            getSubnetText1(attrNodes, out strSubaddrText1, out strSubaddrText2);
+                            getSubnetText(attrNodes, out strSubaddrText1, out strSubaddrText2);
                         }
 
                         iInterface1 = (Int32)o1[(int)NsAttributes.NF_INPUT_INT];
@@ -925,7 +925,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             son1 = (AttrObject)attrNodes[0];
                             strInterface = son1[(int)NsAttributes.NF_IFNAME].ToString();
-                            getSubnetText1(attrNodes, out strSubaddrText1, out strSubaddrText2);
+                            getSubnetText(attrNodes, out strSubaddrText1, out strSubaddrText2);
                         }
 
                         // Output-only rows are labelled by their output interface, because they

@@ -335,7 +335,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             AttrObject o = (AttrObject)vInterface[0];
                             string iid3 = o[(PropIndex_t)17805].ToString();
-                            getSubnetText1(vInterface, out sCaption, out sCaption2);
+                            getSubnetText(vInterface, out sCaption, out sCaption2);
                         }
                         // Fallbacks give names like "IF - N/A" when no interface object or caption
                         // was found.
@@ -353,7 +353,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         {
                             AttrObject o = (AttrObject)vInterface[0];
                             string iid4 = o[(PropIndex_t)17805].ToString();
-                            getSubnetText1(vInterface, out sCaption, out sCaption2);
+                            getSubnetText(vInterface, out sCaption, out sCaption2);
                         }
                         if (sCaption == "") sCaption = "IF";
                         if (sCaption2 == "") sCaption2 = "N/A";
@@ -396,7 +396,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         /// Takes the captions from the first nested object of the first entry only; both outputs
         /// stay empty when the vector is empty.
         /// </summary>
-        private void getSubnetText1(AttrVector subVector, out string sIfNamePart1, out string sIfNamePart2)
+        private void getSubnetText(AttrVector subVector, out string sIfNamePart1, out string sIfNamePart2)
         {
             sIfNamePart1 = "";
             sIfNamePart2 = "";
