@@ -23,19 +23,19 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			String strName;
 			String strID;
 			int iRouterID;
-			int iInterfaceID;
-			int iRun;
+			int iRouterRef;
+			int iNetflowVer;
 
 			strID = "";
 			getRunParameter("IDLIST", out strID, pParamList);
 			// IDLIST must hold a single whole number here. A list or empty text makes
 			// Convert.ToInt32 throw.
 			iRouterID = Convert.ToInt32(strID);
-			iInterfaceID = 0;
-			iRun = 0;
+			iRouterRef = 0;
+			iNetflowVer = 0;
 			strName = "";
 			dyno = 0;
-			getRouterIdentification(iRouterID, out iInterfaceID, out iRun);
+			getRouterIdentification(iRouterID, out iRouterRef, out iNetflowVer);
 
             //get total traffic
             Int64 iTotalTraffic = getTotalRouterTraffic();
@@ -52,13 +52,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             m_datatable.Columns.Add("P_TRAFFIC", typeof(Int64));
             m_datatable.Columns.Add("P_COMPRESS", typeof(System.Boolean));
 
-			// A router id or run of zero or less skips the query, but the empty table is still
-			// added, so the report gets its columns with no rows.
-			if (iRouterID > 0 && iRun > 0)
+			// A router id or netflow version of zero or less skips the query, but the empty table
+			// is still added, so the report gets its columns with no rows.
+			if (iRouterID > 0 && iNetflowVer > 0)
 			{
-				// The object name is built from the run and router id, so each router and run
-				// reads its own recorded table.
-				strName = "Netflow_TopNProtocol_" + iRun + "_" + iRouterID;
+				// The object name is built from the netflow version and router id, so each router
+				// and version reads its own recorded table.
+				strName = "Netflow_TopNProtocol_" + iNetflowVer + "_" + iRouterID;
 				dyno = getDynamicO(strName);
 
                 get.ObjectType = dyno;
@@ -158,17 +158,17 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			String strName;
 			String strID;
 			int iRouterID;
-			int iInterfaceID;
-			int iRun;
+			int iRouterRef;
+			int iNetflowVer;
 			
 			strID = "";
 			getRunParameter("IDLIST", out strID, pParamList);
 			iRouterID = Convert.ToInt32(strID);
-			iInterfaceID = 0;
-			iRun = 0;
+			iRouterRef = 0;
+			iNetflowVer = 0;
 			strName = "";
 			dyno = 0;
-			getRouterIdentification(iRouterID, out iInterfaceID, out iRun);
+			getRouterIdentification(iRouterID, out iRouterRef, out iNetflowVer);
 
             //get total traffic
             Int64 iTotalTraffic = getTotalRouterTraffic();
@@ -185,9 +185,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             m_datatable.Columns.Add("P_TRAFFIC", typeof(Int64));
             m_datatable.Columns.Add("P_COMPRESS", typeof(System.Boolean));
 
-			if (iRouterID > 0 && iRun > 0)
+			if (iRouterID > 0 && iNetflowVer > 0)
 			{
-                strName = "Netflow_Application_" + iRun + "_" + iRouterID;
+                strName = "Netflow_Application_" + iNetflowVer + "_" + iRouterID;
 				dyno = getDynamicO(strName);
 
                 get.ObjectType = dyno;
@@ -279,17 +279,17 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			String strName;
 			String strID;
 			int iRouterID;
-			int iInterfaceID;
-			int iRun;
+			int iRouterRef;
+			int iNetflowVer;
 			
 			strID = "";
 			getRunParameter("IDLIST", out strID, pParamList);
 			iRouterID = Convert.ToInt32(strID);
-			iInterfaceID = 0;
-			iRun = 0;
+			iRouterRef = 0;
+			iNetflowVer = 0;
 			strName = "";
 			dyno = 0;
-			getRouterIdentification(iRouterID, out iInterfaceID, out iRun);
+			getRouterIdentification(iRouterID, out iRouterRef, out iNetflowVer);
 
 			m_datatable = new DataTable("NF_TOPNTALKER");
 			m_datatable.Columns.Add("P_NAME", typeof(System.String));
@@ -299,25 +299,25 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             m_datatable.Columns.Add("P_OCTETS_OUT", typeof(Int64));
             m_datatable.Columns.Add("P_TIME", typeof(System.Int32));
 
-			if (iRouterID > 0 && iRun > 0)
+			if (iRouterID > 0 && iNetflowVer > 0)
 			{
-				strName = "Netflow_TopNTalker_" + iRun + "_" + iRouterID;
+				strName = "Netflow_TopNTalker_" + iNetflowVer + "_" + iRouterID;
 				dyno = getDynamicO(strName);
 
                 get.ObjectType = dyno;
                 fp[(int)NsAttributes.NS_TIME].range(StartTimeUtc, EndTimeUtc);
                 // The address and node-reference attributes are looked up by name on this router's
                 // own object type.
-                int dynaddr1 = getDynamicP(dyno, "NFIPAddr");
-                int nodedyn1 = getDynamicP(dyno, "NFNodeRef");
+                int dynaddr = getDynamicP(dyno, "NFIPAddr");
+                int nodedyn = getDynamicP(dyno, "NFNodeRef");
 
                 get.add_to_sortlist((int)NsAttributes.NF_OCTETS_SUM, SORT.DS);
                 // Rows are sorted by octet sum, largest first, and only the first 25 are returned.
                 get.Top = 25;
                 // Address and node are grouping keys, and the octet and time columns use the MX
                 // aggregate within each group.
-                get[dynaddr1] = (AGGR)N_AGGREGATION_ONLY;
-                get[nodedyn1] = (AGGR)N_AGGREGATION_ONLY;
+                get[dynaddr] = (AGGR)N_AGGREGATION_ONLY;
+                get[nodedyn] = (AGGR)N_AGGREGATION_ONLY;
                 get[(int)NsAttributes.NF_OCTETS_SUM] = AGGR.MX;
                 get[(int)NsAttributes.NF_OCTETS_IN] = AGGR.MX;
                 get[(int)NsAttributes.NF_OCTETS_OUT] = AGGR.MX;
@@ -328,7 +328,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     (int)NsAttributes.NS_NAME});
 
                 get.join((int)NsAttributes.HND_NSPROTOCOL_NODE,
-                    nodedyn1, get_n, 1, fp_n, true);
+                    nodedyn, get_n, 1, fp_n, true);
 
                 AttrVector results = srv.get(get, fp);
 				Int64 iTraffic = 0;
@@ -346,7 +346,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         o1 = (AttrObject)avNodes[0];
                         m_dataRow["P_NAME"] = (string)o1[(int)NsAttributes.NS_NAME];
                     }
-                    m_dataRow["P_IP"] = (string)o[dynaddr1];
+                    m_dataRow["P_IP"] = (string)o[dynaddr];
                     iTraffic = (Int64)o[(int)NsAttributes.NF_OCTETS_SUM];
 					m_dataRow["P_OCTETS"] = iTraffic;
                     iTraffic = (Int64)o[(int)NsAttributes.NF_OCTETS_IN];
@@ -375,17 +375,17 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			String strName;
 			String strID;
 			int iRouterID;
-			int iInterfaceID;
-			int iRun;
+			int iRouterRef;
+			int iNetflowVer;
 			
 			strID = "";
 			getRunParameter("IDLIST", out strID, pParamList);
 			iRouterID = Convert.ToInt32(strID);
-			iInterfaceID = 0;
-			iRun = 0;
+			iRouterRef = 0;
+			iNetflowVer = 0;
 			strName = "";
 			dyno = 0;
-			getRouterIdentification(iRouterID, out iInterfaceID, out iRun);
+			getRouterIdentification(iRouterID, out iRouterRef, out iNetflowVer);
 
 			m_datatable = new DataTable("NF_TOPNPORT");
 			m_datatable.Columns.Add("P_PORT", typeof(System.Int32));
@@ -395,9 +395,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             m_datatable.Columns.Add("P_OCTETS_OUT", typeof(Int64));
             m_datatable.Columns.Add("P_TIME", typeof(System.Int32));
 
-			if (iRouterID > 0 && iRun > 0)
+			if (iRouterID > 0 && iNetflowVer > 0)
 			{
-                strName = "Netflow_TopNPort_" + iRun + "_" + iRouterID;
+                strName = "Netflow_TopNPort_" + iNetflowVer + "_" + iRouterID;
 				dyno = getDynamicO(strName);
 
                 get.ObjectType = dyno;
@@ -476,14 +476,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			Int64 iFinalOctetsIn;
 			Int64 iFinalOctetsOut;
 			int iRouterID;
-			int iInterfaceID;
-			int iRun;
+			int iRouterRef;
+			int iNetflowVer;
 
 			strID = "";
 			getRunParameter("IDLIST", out strID, pParamList);
 			iRouterID = Convert.ToInt32(strID);
-			iInterfaceID = 0;
-			iRun = 0;
+			iRouterRef = 0;
+			iNetflowVer = 0;
 			strName = "";
 			dyno = 0;
 
@@ -503,9 +503,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // When bNoTimeCnd is set, the table is still added, with its columns but no rows.
             if (!bNoTimeCnd)
             {
-                getRouterIdentification(iRouterID, out iInterfaceID, out iRun);
+                getRouterIdentification(iRouterID, out iRouterRef, out iNetflowVer);
 
-                if (iRouterID > 0 && iRun > 0)
+                if (iRouterID > 0 && iNetflowVer > 0)
                 {
                     AttrGetFilter get_i = new AttrGetFilter();
                     AttrCndFilter fp_i = new AttrCndFilter();
@@ -514,7 +514,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     AttrGetFilter get_if = new AttrGetFilter();
                     AttrCndFilter fp_if = new AttrCndFilter();
 
-                    strName = "Netflow_Interfaces_" + iRun + "_" + iRouterID;
+                    strName = "Netflow_Interfaces_" + iNetflowVer + "_" + iRouterID;
                     dyno = getDynamicO(strName);
 
                     get_i.ObjectType = (int)NsObjects.NSO_NFROUTER_INT;
@@ -608,7 +608,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         m_dataRow = m_datatable.NewRow();
                         // The divisor comes from the router's interface id, so every row in this
                         // table is divided by the same count.
-                        nRecCnt = getRouterSumTime(iInterfaceID);
+                        nRecCnt = getRouterSumTime(iRouterRef);
 
                         attrNodes = (AttrVector)o1[(int)NsAttributes.HND_NFINTERFACE];
                         if (attrNodes.size() > 0)
@@ -697,14 +697,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 			Int64 iFinalOctetsIn;
 			Int64 iFinalOctetsOut;
 			int iRouterID;
-			int iInterfaceID;
-			int iRun;
+			int iRouterRef;
+			int iNetflowVer;
 
 			strID = "";
 			getRunParameter("IDLIST", out strID, pParamList);
 			iRouterID = Convert.ToInt32(strID);
-			iInterfaceID = 0;
-			iRun = 0;
+			iRouterRef = 0;
+			iNetflowVer = 0;
 			strName = "";
 			dyno = 0;
 
@@ -721,9 +721,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // dataset.
             if (!bNoTimeCnd)
             {
-                getRouterIdentification(iRouterID, out iInterfaceID, out iRun);
+                getRouterIdentification(iRouterID, out iRouterRef, out iNetflowVer);
 
-                if (iRouterID > 0 && iRun > 0)
+                if (iRouterID > 0 && iNetflowVer > 0)
                 {
                     AttrGetFilter get_i = new AttrGetFilter();
                     AttrCndFilter fp_i = new AttrCndFilter();
@@ -735,7 +735,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     String strInterface;
                     Int64 iOctetsSum;
 
-                    strName = "Netflow_Interfaces_" + iRun + "_" + iRouterID;
+                    strName = "Netflow_Interfaces_" + iNetflowVer + "_" + iRouterID;
                     dyno = getDynamicO(strName);
 
                     get_i.ObjectType = (int)NsObjects.NSO_NFROUTER_INT;
@@ -876,7 +876,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         nRecCnt = 1;
                         iOctetsSum = 0;
                         m_dataRow = m_datatable.NewRow();
-                        nRecCnt = getRouterSumTime(iInterfaceID);
+                        nRecCnt = getRouterSumTime(iRouterRef);
                         attrNodes = (AttrVector)o1[(int)NsAttributes.HND_NFINTERFACE];
                         if (attrNodes.size() > 0)
                         {
@@ -919,7 +919,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         nRecCnt = 1;
                         iOctetsSum = 0;
                         m_dataRow = m_datatable.NewRow();
-                        nRecCnt = getRouterSumTime(iInterfaceID);
+                        nRecCnt = getRouterSumTime(iRouterRef);
                         attrNodes = (AttrVector)o1[(int)NsAttributes.HND_NFINTERFACE];
                         if (attrNodes.size() > 0)
                         {
