@@ -392,10 +392,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                     propfilter.clear();
 
-                    int pollref = Convert.ToInt32(id_pair[1]);
+                    int propref = Convert.ToInt32(id_pair[1]);
 
                     // Get Property PropDef for prop
-                    int classid = pollref;
+                    int classid = propref;
 
                     // Property ids 1597 and 13312 are stored under different class ids:
                     // RESPONSETIME_CLASS_ID and 29. All other ids are looked up as given.
@@ -419,10 +419,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         NMDB.AttrObject prop_object = (NMDB.AttrObject)sobjs_avail[0];
 
                         // Get Poll (infos)
-                        int nodeid = Convert.ToInt32(id_pair[0]);
+                        int pollref = Convert.ToInt32(id_pair[0]);
 
                         propfilter.clear();
-                        propfilter[1].eq(nodeid);
+                        propfilter[1].eq(pollref);
                         sobjs_avail = sBuf.get_objects(0, getpollfilter, propfilter);
 
                         if (sobjs_avail.size() > 0)
@@ -430,14 +430,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             NMDB.AttrObject poll_object = (NMDB.AttrObject)sobjs_avail[0];
 
                             // Get Node (infos)
-                            propfilter[1].eq(nodeid);
+                            propfilter[1].eq(pollref);
                             sobjs_avail = sBuf.get_objects(0, getpollfilter, propfilter);
 
                             bool is1Percentage = false;
                             string classIDUnit = "";
                             // This rebuilds propIds2Units: the static units, overwritten with the
                             // poll-specific ones.
-                            setMappedUnitsByPollref(nodeid);
+                            setMappedUnitsByPollref(pollref);
 
                             if (propIds2Units.ContainsKey(classid))
                             {
@@ -453,14 +453,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             workpercat = getMOsP_NAME(((string)poll_object[1330]), ((string)poll_object[36969]));
 
                             int aggrMode;
-                            AttrVector pArchSeriesUtil = getArchiveSeries(nodeid, pollref, out aggrMode, true);
+                            AttrVector pArchSeriesUtil = getArchiveSeries(pollref, propref, out aggrMode, true);
 
                             // The four summary values are computed once over the whole series and
                             // repeated on every row of this property.
-                            double gmax = getAggregatedValue(1793, pollref, pArchSeriesUtil, is1Percentage);
-                            double gmin = getAggregatedValue(1792, pollref, pArchSeriesUtil, is1Percentage);
-                            double gavg = getAggregatedValue(1794, pollref, pArchSeriesUtil, is1Percentage);
-                            double gsum = getAggregatedValue(13583, pollref, pArchSeriesUtil, is1Percentage);
+                            double gmax = getAggregatedValue(1793, propref, pArchSeriesUtil, is1Percentage);
+                            double gmin = getAggregatedValue(1792, propref, pArchSeriesUtil, is1Percentage);
+                            double gavg = getAggregatedValue(1794, propref, pArchSeriesUtil, is1Percentage);
+                            double gsum = getAggregatedValue(13583, propref, pArchSeriesUtil, is1Percentage);
 
                             // Use the maximum values if undefined archive option is selected and the series is large
                             if (aggrModeHist == 1 && classIDUnit != "B" && maxNHistValues < pArchSeriesUtil.Count)
@@ -521,21 +521,21 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         /// </summary>
         private void setMappedUnitsByPollref(Int32 pollref)
         {
-            AttrGetFilter propFilter2 = new AttrGetFilter();
-            AttrCndFilter cndFilter2 = new AttrCndFilter();
+            AttrGetFilter propFilter = new AttrGetFilter();
+            AttrCndFilter cndFilter = new AttrCndFilter();
 
-            propFilter2.ObjectType = 12536;
-            propFilter2.Props(261, 1613);
-            cndFilter2[1613].neq("");
-            cndFilter2[1621].eq(pollref);
+            propFilter.ObjectType = 12536;
+            propFilter.Props(261, 1613);
+            cndFilter[1613].neq("");
+            cndFilter[1621].eq(pollref);
 
             // Each poll starts from the static units, so no poll keeps the units of the one before.
             propIds2Units = null;
             AssignStaticPropertyId2Unit();
 
-            AttrVector pAttrList2 = srv.get(propFilter2, cndFilter2);
+            AttrVector pAttrList = srv.get(propFilter, cndFilter);
 
-            foreach (AttrObject item in pAttrList2)
+            foreach (AttrObject item in pAttrList)
             {
                 if (((string)item[1613] != "/CAPACITY/"))
                 {
@@ -558,19 +558,19 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 return;
             }
 
-            AttrGetFilter propFilter2 = new AttrGetFilter();
-            AttrCndFilter cndFilter2 = new AttrCndFilter();
+            AttrGetFilter propFilter = new AttrGetFilter();
+            AttrCndFilter cndFilter = new AttrCndFilter();
 
-            propFilter2.ObjectType = 24832;
-            propFilter2.Props(1, 1613);
-            cndFilter2[1613].neq(0);
+            propFilter.ObjectType = 24832;
+            propFilter.Props(1, 1613);
+            cndFilter[1613].neq(0);
 
-            AttrVector pAttrList2 = new AttrVector();
+            AttrVector pAttrList = new AttrVector();
 
-            pAttrList2 = srv.get(propFilter2, cndFilter2);
+            pAttrList = srv.get(propFilter, cndFilter);
 
             propIds2Units = new Dictionary<int, string>();
-            foreach (AttrObject item in pAttrList2)
+            foreach (AttrObject item in pAttrList)
             {
                 // The response-time class is always "ms", whatever its unit code says.
                 if ((int)item[1] == RESPONSETIME_CLASS_ID)
@@ -624,9 +624,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         private string GetIdlistbyGroupId(int groupid)
         {
 
-            string sNodeGroupIdList = "";
+            string sDispInterface = "";
             // The value read here is not used further in this method.
-            getRunParameter("dispInterface", out sNodeGroupIdList, pParamList);
+            getRunParameter("dispInterface", out sDispInterface, pParamList);
             
             AttrVector pAttrList = new AttrVector();
             AttrGetFilter propFilter = new AttrGetFilter();
@@ -953,11 +953,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // The nodenamePattern value is matched against attribute 37120 and polltitlePattern
             // against 1330. Each is wrapped in ".*" for a substring match and used as a regex
             // unescaped, so regex characters in the parameter keep their meaning.
-            string historyPollPattern = (string)m_parameters.GetByName("nodenamePattern").Value;
-            cndFilter[37120].regex_match(".*" + historyPollPattern + ".*");
+            string nodeNamePattern = (string)m_parameters.GetByName("nodenamePattern").Value;
+            cndFilter[37120].regex_match(".*" + nodeNamePattern + ".*");
 
-            string historyNodePattern = (string)m_parameters.GetByName("polltitlePattern").Value;
-            cndFilter[1330].regex_match(".*" + historyNodePattern + ".*");
+            string pollTitlePattern = (string)m_parameters.GetByName("polltitlePattern").Value;
+            cndFilter[1330].regex_match(".*" + pollTitlePattern + ".*");
 
             SharedObjectFilter sObjFilter = sBuf.create_ObjectFilter(cndFilter);
             SharedObjectIndex sObjfIndex = sObjFilter.create_ObjectIndex(37120, SORT.ASCENDING, NATIVE.SORT.ENABLED);
