@@ -250,7 +250,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         m_dataRow = m_datatable.NewRow();
 
                         // UTIL
-                        AttrObject perfIdObject = (AttrObject) pArchSeriesUtil[(int) pArchKey];
+                        AttrObject perfIdObject = (AttrObject) pArchSeriesUtil[pArchKey];
 
                         string workpercat = "";
                         workpercat = getMOsP_NAME(((string)interfaceObject[1330]), ((string)interfaceObject[36969]));
@@ -285,7 +285,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         }
                         else
                         {
-                            perfIdObject = (AttrObject) pArchSeriesError[(int) pArchKey];
+                            perfIdObject = (AttrObject) pArchSeriesError[pArchKey];
 
                             double tmpErrorVal = (double)(perfIdObject)[13392];
                             // Check for invalid/corrupt RRD data
@@ -304,7 +304,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         }
                         else
                         {
-                            perfIdObject = (AttrObject) pArchSeriesOctets[(int) pArchKey];
+                            perfIdObject = (AttrObject) pArchSeriesOctets[pArchKey];
 
                             m_dataRow["P_OCTETS"] = (double) (perfIdObject)[13315];
                         }
@@ -828,8 +828,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             {
                 foreach (AttrObject pAttrObject in pAttrList)
                 {
-                    string v_poll_ref = System.Convert.ToString(pAttrObject[1]);
-                    string single_returen_list = System.Convert.ToString(v_poll_ref) + ";";
+                    string single_returen_list = System.Convert.ToString(pAttrObject[1]) + ";";
 
                     Int32 headerlength = single_returen_list.Length;
 
