@@ -733,7 +733,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 foreach (AttrObject AOIndx in av1)
                 {
                     if ((int)AOIndx[262] == 6
-                        && (int)AOIndx[8564] == 2)
+                        && (int)AOIndx[8564] == CV.POLLTYPE_OPERATIONAL)
                     {
 
 

@@ -645,7 +645,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             cndFilter[36910].contains(groupid);
             cndFilter[37115].eq(pollTypes);
             cndFilter[262].eq(7);
-            cndFilter[8564].eq(2);
+            cndFilter[8564].eq(CV.POLLTYPE_OPERATIONAL);
 
             SBPoll sBuf = SBPoll.connect(srv);
 
@@ -806,7 +806,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             cnd_or1[1597].eq(true);
 
             AttrCndFilter cnd_or2 = new AttrCndFilter();
-            cnd_or2[8564].eq(2);
+            cnd_or2[8564].eq(CV.POLLTYPE_OPERATIONAL);
 
             // This builds (8564 == 2) OR availability (1596) OR response time (1597), and the
             // result is ANDed with the narrowing conditions above.

@@ -752,8 +752,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
       SBSubtype sbSubtype = SBSubtype.connect(srv);
       SharedObjectFilter filterQuery = sbSubtype.create_ObjectFilter(conNodes);
       // Results are sorted ascending by attribute 37120 and then by 1330.
-      SharedObjectIndex queryIndex = filterQuery.create_ObjectIndex(37120, (SORT)1, NATIVE.SORT.NATIVE_SORT_ASCENT);
-      queryIndex.push_sort(1330, (SORT)1, NATIVE.SORT.NATIVE_SORT_ASCENT);
+      SharedObjectIndex queryIndex = filterQuery.create_ObjectIndex(37120, SORT.ASCENDING, NATIVE.SORT.NATIVE_SORT_ASCENT);
+      queryIndex.push_sort(1330, SORT.ASCENDING, NATIVE.SORT.NATIVE_SORT_ASCENT);
 
       parasub = queryIndex.get_objects(0, filNodes, conNodes);
 
