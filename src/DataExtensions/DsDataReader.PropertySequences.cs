@@ -172,10 +172,10 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             string[] splprop = splid.Split(new char[] { ';' });
 
             // poll ref id is the first id
-            int propref = Convert.ToInt32(splprop[0]);
+            int pollref = Convert.ToInt32(splprop[0]);
 
             string psubtype_as_string = "";
-            setMappedUnitsByPollref(propref);
+            setMappedUnitsByPollref(pollref);
 
             IDictionary<string, CompareValues> properties_thresholdViol = new Dictionary<string, CompareValues>();
             #region get all operator and thresholds outside of for loop
@@ -191,13 +191,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // have at least as many items as severityidlist, otherwise the indexing throws.
             for (int i = 0; i <= splitted_severityIdlist.GetUpperBound(0); i++)
             {
-              if (!properties_thresholdViol.ContainsKey(propref + "_" + splitted_clpropertyIdlist[i].Trim()))
+              if (!properties_thresholdViol.ContainsKey(pollref + "_" + splitted_clpropertyIdlist[i].Trim()))
               {
                 CompareValues compVal = new CompareValues();
                 compVal.severity = (SEVERITY)Convert.ToInt32(splitted_severityIdlist[i]);
                 compVal.operatorId = (OPERATOR)(-1);
                 compVal.thresholdValue = -1.0;
-                properties_thresholdViol.Add(propref + "_" + splitted_clpropertyIdlist[i].Trim(), compVal);
+                properties_thresholdViol.Add(pollref + "_" + splitted_clpropertyIdlist[i].Trim(), compVal);
               }
             }
 
@@ -214,7 +214,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                                          PollObject._POLLADR, 
                                                          PollObject.__DETPROP, 
                                                          PollObject._SUBTYPE_AS_STRING});
-            cndPollRef[PollObject._ID].eq(Convert.ToInt32(propref));
+            cndPollRef[PollObject._ID].eq(pollref);
             pollref_res = sb.get_objects(0, srchVectorPollRef, cndPollRef);
 
             AttrObject aobj_poll = null;
@@ -227,16 +227,16 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
               // the name of the MO
               string strP_NAME = "";
-              strP_NAME = (string)getMOsP_NAME((string)aobj_poll[PollObject._CLASS], (string)aobj_poll[PollObject._POLLADR]);
+              strP_NAME = getMOsP_NAME((string)aobj_poll[PollObject._CLASS], (string)aobj_poll[PollObject._POLLADR]);
 
               #region Get all thresholds corresponding to the properies
 
               foreach (AttrObject aobj_detProp_item in pollref_res)
               {
                 int idprop_thrsldvio = (Int32)aobj_detProp_item[DetailProp._PROPID];
-                if (properties_thresholdViol.ContainsKey(propref + "_" + idprop_thrsldvio))
+                if (properties_thresholdViol.ContainsKey(pollref + "_" + idprop_thrsldvio))
                 {
-                  properties_thresholdViol[propref + "_" + idprop_thrsldvio].operatorId = (OPERATOR)aobj_detProp_item[DetailProp._OPERATOR];
+                  properties_thresholdViol[pollref + "_" + idprop_thrsldvio].operatorId = (OPERATOR)aobj_detProp_item[DetailProp._OPERATOR];
                   AttrVector severityVector = new AttrVector();
                   severityVector = (AttrVector)aobj_detProp_item[DetailProp._SEVERITY];
                   // The starting value 1 is the most severe level. Candidates must lie strictly
@@ -248,16 +248,16 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                   {
                     AttrObject aobj_sev_item = (AttrObject)severityVector[iSev];
 
-                    if (properties_thresholdViol[propref + "_" + idprop_thrsldvio].severity == (SEVERITY)aobj_sev_item[SeverityObject._SEVERITY])
+                    if (properties_thresholdViol[pollref + "_" + idprop_thrsldvio].severity == (SEVERITY)aobj_sev_item[SeverityObject._SEVERITY])
                     {
-                      properties_thresholdViol[propref + "_" + idprop_thrsldvio].thresholdValue = (double)(aobj_sev_item[SeverityObject._THRESHOLDVALUE]);
+                      properties_thresholdViol[pollref + "_" + idprop_thrsldvio].thresholdValue = (double)(aobj_sev_item[SeverityObject._THRESHOLDVALUE]);
                       break;
                     }
 
-                    if ((int)(SEVERITY)aobj_sev_item[SeverityObject._SEVERITY] > (int)severityOld && (int)(SEVERITY)aobj_sev_item[SeverityObject._SEVERITY] < (int)properties_thresholdViol[propref + "_" + idprop_thrsldvio].severity)
+                    if ((int)(SEVERITY)aobj_sev_item[SeverityObject._SEVERITY] > (int)severityOld && (int)(SEVERITY)aobj_sev_item[SeverityObject._SEVERITY] < (int)properties_thresholdViol[pollref + "_" + idprop_thrsldvio].severity)
                     {
                       severityOld = (SEVERITY)aobj_sev_item[SeverityObject._SEVERITY];
-                      properties_thresholdViol[propref + "_" + idprop_thrsldvio].thresholdValue = (double)(aobj_sev_item[SeverityObject._THRESHOLDVALUE]);
+                      properties_thresholdViol[pollref + "_" + idprop_thrsldvio].thresholdValue = (double)(aobj_sev_item[SeverityObject._THRESHOLDVALUE]);
                     }
                   }
                 }
@@ -265,7 +265,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
               #endregion
 
-              poll_ref[0] = Convert.ToInt32(propref);
+              poll_ref[0] = pollref;
 
               for (int j = 1; j <= splprop.GetUpperBound(0); j++)
               {
@@ -292,13 +292,13 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                   string property_thrsldOp_color = "";
                   string property_thrsldOp_severity = "";
                   OPERATOR operat = (OPERATOR)(-1);
-                  bool specPropThrViol = properties_thresholdViol.ContainsKey(propref + "_" + property_ref);
+                  bool specPropThrViol = properties_thresholdViol.ContainsKey(pollref + "_" + property_ref);
 
                   if (specPropThrViol)
                   {
-                    property_thrsldOp_value = properties_thresholdViol[propref + "_" + property_ref].thresholdValue;
-                    operat = properties_thresholdViol[propref + "_" + property_ref].operatorId;
-                    switch (properties_thresholdViol[propref + "_" + property_ref].severity)
+                    property_thrsldOp_value = properties_thresholdViol[pollref + "_" + property_ref].thresholdValue;
+                    operat = properties_thresholdViol[pollref + "_" + property_ref].operatorId;
+                    switch (properties_thresholdViol[pollref + "_" + property_ref].severity)
                     {
                       case (SEVERITY)1:
                         property_thrsldOp_color = "red";
@@ -348,7 +348,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                   string severityType = "";
                   // calculate the different values
                   int aggregateMode = 0;
-                  AttrVector seqResult = getArchiveSeries(propref, property_ref, out aggregateMode, true);
+                  AttrVector seqResult = getArchiveSeries(pollref, property_ref, out aggregateMode, true);
                   double maxValue = getAggregatedValue(DataArchiveObject._MAXIMUM, property_ref, seqResult, isProcent);
                   double minValue = getAggregatedValue(DataArchiveObject._MINIMUM, property_ref, seqResult, isProcent);
                   double avgValue = getAggregatedValue(DataArchiveObject._AVG, property_ref, seqResult, isProcent);
@@ -422,7 +422,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     string getIn = punit;
                     // Property ids up to 13000 get no unit suffix in P_PROPNAME; larger ids are
                     // shown as "<class> in <unit>".
-                    if (Convert.ToInt32(splprop[j]) <= 13000) 
+                    if (property_ref <= 13000) 
                     {
                       getIn = "";
                     }
@@ -432,12 +432,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     srchVectorPollRef.ObjectType = DetailProp._typedefID;
                     srchVectorPollRef.Props(1, new ValueType[] { DetailProp._CLASS, 
                                                                  DetailProp._PROPNAME });
-                    cndPollRef[DetailProp._POLLREF].eq(Convert.ToInt32(propref));
-                    cndPollRef[DetailProp._PROPID].eq(Convert.ToInt32(property_ref));
+                    cndPollRef[DetailProp._POLLREF].eq(pollref);
+                    cndPollRef[DetailProp._PROPID].eq(property_ref);
 
                     AttrVector reqDataReader1 = srv.get(srchVectorPollRef, cndPollRef);
 
-                    if (Convert.ToInt32(reqDataReader1.Count) > 0)
+                    if (reqDataReader1.Count > 0)
                     {
                       AttrObject aobj_detProp = (AttrObject)reqDataReader1[0];
                       if (getIn != "")
@@ -916,7 +916,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
           // getting the name of the MO
           string strP_NAME = "";
-          strP_NAME = (string)getMOsP_NAME((string)aobj_item_1[PollObject._CLASS], (string)aobj_item_1[PollObject._POLLADR]);
+          strP_NAME = getMOsP_NAME((string)aobj_item_1[PollObject._CLASS], (string)aobj_item_1[PollObject._POLLADR]);
 
           foreach (AttrObject aobj_item_2 in pollresult)
           {
