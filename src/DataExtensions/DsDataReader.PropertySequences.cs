@@ -435,11 +435,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     cndPollRef[DetailProp._POLLREF].eq(pollref);
                     cndPollRef[DetailProp._PROPID].eq(property_ref);
 
-                    AttrVector reqDataReader1 = srv.get(srchVectorPollRef, cndPollRef);
+                    AttrVector detPropResult = srv.get(srchVectorPollRef, cndPollRef);
 
-                    if (reqDataReader1.Count > 0)
+                    if (detPropResult.Count > 0)
                     {
-                      AttrObject aobj_detProp = (AttrObject)reqDataReader1[0];
+                      AttrObject aobj_detProp = (AttrObject)detPropResult[0];
                       if (getIn != "")
                       {
                         proper_get = (string)aobj_detProp[DetailProp._CLASS] + " in " + getIn;
@@ -662,18 +662,18 @@ namespace CALVENEX.RS.Extensions.DataExtensions
       conNodes[1537].neq(paraNodes);
 
       SharedBuffer sbgroup = SharedBufferFactory.connect(srv, "SharedBufferServerGroup");
-      AttrGetFilter srchVectorPollRef2 = new AttrGetFilter();
-      AttrCndFilter cndPollRef2 = new AttrCndFilter();
+      AttrGetFilter srchVectorGroup = new AttrGetFilter();
+      AttrCndFilter cndGroup = new AttrCndFilter();
 
       #endregion Variables
-      srchVectorPollRef2.Props(1);
+      srchVectorGroup.Props(1);
       // The group lookup matches on the node id alone.
       AttrVector groupOrigin = new AttrVector();
       groupOrigin.push_back(node_id);
-      cndPollRef2[GroupObject._INNERORIGIN].contains(groupOrigin);
+      cndGroup[GroupObject._INNERORIGIN].contains(groupOrigin);
 
       AttrVector attrVectorGroup = new AttrVector();
-      AttrVector groupAttrVector = sbgroup.get_objects(0, srchVectorPollRef2, cndPollRef2);
+      AttrVector groupAttrVector = sbgroup.get_objects(0, srchVectorGroup, cndGroup);
       foreach (AttrObject aobj_item_group in groupAttrVector)
 			{
         attrVectorGroup.push_back((Int32)aobj_item_group[GroupObject._ID]);
@@ -688,8 +688,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
       AttrVector returnVector = sbNode.get_objects(0, filNodes, conNodes);
       foreach (AttrObject nodesobj in returnVector)
       {
-        string iscsn = "";
-        string iscsn_exd = "";
+        string sysLocation = "";
+        string slaText = "";
 
         parasub = (AttrVector)nodesobj[NodeObject.__DETPROP];
 
@@ -701,19 +701,19 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // The first detail property flagged -9 is kept as the location text. The first one
             // flagged -1 whose name starts with "ciscomaint-" (case-insensitive) is kept as the
             // SLA text, minus that 11-character prefix.
-            if (item == -9 && iscsn.Length == 0)
+            if (item == -9 && sysLocation.Length == 0)
             {
-              iscsn = (string)aobj_item[DetailProp._PROPNAME];
+              sysLocation = (string)aobj_item[DetailProp._PROPNAME];
             }
-            if (item == -1 && iscsn_exd.Length == 0)
+            if (item == -1 && slaText.Length == 0)
             {
               string val = (string)aobj_item[DetailProp._PROPNAME];
               if (val.Length > 11 && val.ToLower().Substring(0, 11) == "ciscomaint-")
               {
-                iscsn_exd = val.Substring(11);
+                slaText = val.Substring(11);
               }
             }
-            if (iscsn.Length > 0 && iscsn_exd.Length > 0)
+            if (sysLocation.Length > 0 && slaText.Length > 0)
             {
               break;
             }
@@ -721,8 +721,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         }
         // These values are parked in the unused _UTCOFFSET and _PASSWD slots of the node object
         // and read back later as P_SYSLOCATION and P_SLA.
-        nodesobj[NodeObject._UTCOFFSET] = iscsn;
-        nodesobj[NodeObject._PASSWD] = iscsn_exd;
+        nodesobj[NodeObject._UTCOFFSET] = sysLocation;
+        nodesobj[NodeObject._PASSWD] = slaText;
       }
 
       #region Init, get Mosubtypes only
@@ -774,8 +774,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         string sw_revision = "";
         foreach (AttrObject aobj_detProp_item in paraDetProp)
         {
-          int att_loop = (Int32)aobj_detProp_item[AttributeObject._PROPID];
-          switch (att_loop)
+          switch ((Int32)aobj_detProp_item[AttributeObject._PROPID])
           {
             case AttributeObject._SERIALNUMBER: // 5 serial number
               {
@@ -921,14 +920,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
           foreach (AttrObject aobj_item_2 in pollresult)
           {
             int prIndex = (Int32)aobj_item_2[DetailProp._PROPID];
-            int subType = 0;
-            AttrVector resultVectorSeq = getArchiveSeries(pollreferenceId, prIndex, out subType, false);
+            int aggregateMode = 0;
+            AttrVector resultVectorSeq = getArchiveSeries(pollreferenceId, prIndex, out aggregateMode, false);
             
             foreach (AttrObject aobj_item in resultVectorSeq)
             {
-              if (aobj_item[subType] != null && aobj_item[subType].GetType().IsValueType)
+              if (aobj_item[aggregateMode] != null && aobj_item[aggregateMode].GetType().IsValueType)
               {
-                double propertyValue = (double)aobj_item[subType];
+                double propertyValue = (double)aobj_item[aggregateMode];
 
                 m_dataRow = m_datatable.NewRow();
                 string propunit = "";
