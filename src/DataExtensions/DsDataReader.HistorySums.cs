@@ -82,12 +82,12 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         
                         Int32 iArcKindAttrib;
                         Int32 iPollref = (Int32)pNo[1/*ID*/];
-                        Int32 iDispName = (Int32)pMOObject[261/*P_PROP_ID*/];
+                        Int32 iPropId = (Int32)pMOObject[261/*P_PROP_ID*/];
 
                         // iArcKindAttrib is set by this call and tells which attribute of each
                         // archive entry holds the value. It is read from each entry in the loop
                         // below.
-                        AttrVector pArcs = getArchiveSeries(iPollref, iDispName, out iArcKindAttrib, false);
+                        AttrVector pArcs = getArchiveSeries(iPollref, iPropId, out iArcKindAttrib, false);
 
                         foreach(AttrObject pO in pArcs)
                         {
@@ -96,31 +96,31 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             // boxed numbers.
                             if (pO[iArcKindAttrib] != null && pO[iArcKindAttrib].GetType().IsValueType)
                             {
-                                Double iVal = (Double)pO[iArcKindAttrib];
+                                Double dVal = (Double)pO[iArcKindAttrib];
 
                                 m_dataRow = m_datatable.NewRow();
 
                                 //eliminare i valori oltre il massimo consentito, si fa un check solo sulle %%, la percentuale non puo essere negativa..
-                                Boolean bMapUnits = false;
+                                Boolean bPercent = false;
                                 String strUnits = "";
 
-                                if (propIds2Units.ContainsKey(iDispName))
+                                if (propIds2Units.ContainsKey(iPropId))
                                 {
-                                    strUnits = propIds2Units[iDispName];
+                                    strUnits = propIds2Units[iPropId];
                                 }
 
                                 if (strUnits == "%")
                                 {
-                                    bMapUnits = true;
+                                    bPercent = true;
                                 }
                                 // A sample is dropped only when its property maps to "%" and the
                                 // value lies outside 0..maxPercentageValue. Values in any other
                                 // unit always pass, whatever their sign or size. For example, with
                                 // a maximum of 100, a value of 120 % or -3 % is skipped, but 120
                                 // ms is kept.
-                                if (bMapUnits == false || (iVal >= 0 && iVal <= maxPercentageValue))
+                                if (bPercent == false || (dVal >= 0 && dVal <= maxPercentageValue))
                                 {
-                                    m_dataRow["P_VALUE"] = iVal;
+                                    m_dataRow["P_VALUE"] = dVal;
                                     // The measurement time is stored in UTC and shown in the
                                     // server's current time zone.
                                     DateTime aDt = (DateTime)pO[1573/*P_LAST_MSMT_TIME*/];
@@ -778,7 +778,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             // IDLIST must hold exactly one integer device ID here. A list or "All" makes
             // Convert.ToInt32 throw.
-            Int32 sDeviceId = Convert.ToInt32(sGroups);
+            Int32 iDeviceId = Convert.ToInt32(sGroups);
 
             AttrGetFilter pGetFilter = new AttrGetFilter();
             NMDB.AttrCndFilter pCndFilter = new NMDB.AttrCndFilter();
@@ -792,7 +792,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             pGetFilter.add_to_sortlist(1573/*P_LAST_MSMT_TIME*/, SORT.ASC);
 
             pChildGetFilter.ObjectType = 17723/*DEVICE*/;
-            pChildCndFilter[17791/*P_DEVICE_ID*/].eq(sDeviceId);
+            pChildCndFilter[17791/*P_DEVICE_ID*/].eq(iDeviceId);
             pGetFilter.join(1041/*RELATED*/, 17798/*P_NETFLOWREF*/, pChildGetFilter, 1/*ID*/, pChildCndFilter, true);
             AttrVector result = srv.get(pGetFilter, pCndFilter);
             AttrVector compResult;
