@@ -302,22 +302,22 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             avResult = sdxo.get_objects(0, agf, acfSb);
 
            
-            AttrVector p = new AttrVector();
-            AttrVector t = new AttrVector();
+            AttrVector nodeGroupIds = new AttrVector();
+            AttrVector avGroupOrClass = new AttrVector();
 
 
             string pGroupNameBefore = "";
             string pNodeNameBefore = "";
 
 
-            AttrObject ao_Node = new AttrObject();
+            AttrObject aoGroupOrClass = new AttrObject();
             foreach (AttrObject aoIf in avResult)
             {
                 // A BreakByWhat of 2 lists one row per node for each of its groups. Any other
                 // value lists one row per node under its class.
                 if (BreakByWhat == 2)
                 {
-                    p = (AttrVector)aoIf[36910];
+                    nodeGroupIds = (AttrVector)aoIf[36910];
 
                     if (AVGroup.size() > 0)
                     {
@@ -325,7 +325,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         // This is a nested scan, so the cost grows with the node's group count
                         // times the filter's size. The break stops once w is found, which keeps a
                         // repeated filter entry from adding w twice.
-                        foreach (int w in p)
+                        foreach (int w in nodeGroupIds)
                         {
                             foreach (int v in AVGroup)
                             {
@@ -340,14 +340,14 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         // The node's groups are cut down to those in the group filter. When none
                         // of them match, the node keeps its full group list, so it is still listed
                         // under its own groups.
-                        if (pGroups.size() > 0) p = pGroups;
+                        if (pGroups.size() > 0) nodeGroupIds = pGroups;
                     }
 
-                    if (p.size() != 0)
+                    if (nodeGroupIds.size() != 0)
                     {
-                        foreach (int m in p)
+                        foreach (int m in nodeGroupIds)
                         {
-                            t = GetGroupNameFromSB(m);
+                            avGroupOrClass = GetGroupNameFromSB(m);
 
                             m_dataRow = m_datatable.NewRow();
                             m_dataRow["P_NODE_TITLE"] = (string)aoIf[1330];
@@ -360,11 +360,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             m_dataRow["P_NODEID"] = (Int32)aoIf[1];
 
 
-                            if (t.size() > 0)
+                            if (avGroupOrClass.size() > 0)
                             {
-                                ao_Node = (AttrObject)t[0];
+                                aoGroupOrClass = (AttrObject)avGroupOrClass[0];
 
-                                m_dataRow["P_GROUP"] = (string)ao_Node[1330];
+                                m_dataRow["P_GROUP"] = (string)aoGroupOrClass[1330];
 
 
 
@@ -372,7 +372,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 {
                                     int sIndex = 0;
                                     int gIndex = 0;
-                                    string gName = (string)ao_Node[36909] + "/" + (string)ao_Node[1330];
+                                    string gName = (string)aoGroupOrClass[36909] + "/" + (string)aoGroupOrClass[1330];
                                     for (int i = 0; i < GroupSubLevel; i++)
                                     {
                                         // Each pass moves the start past the next '/', so after
@@ -444,11 +444,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 {
                                     if (GroupNamePos == 0)
                                     {
-                                        m_dataRow["P_GROUP_TITLE"] = (string)ao_Node[1330];
+                                        m_dataRow["P_GROUP_TITLE"] = (string)aoGroupOrClass[1330];
                                     }
                                     else
                                     {
-                                        m_dataRow["P_GROUP_TITLE"] = (string)ao_Node[36909] + "/" + (string)ao_Node[1330];
+                                        m_dataRow["P_GROUP_TITLE"] = (string)aoGroupOrClass[36909] + "/" + (string)aoGroupOrClass[1330];
                                     }
                                 }
                             }
@@ -476,7 +476,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             }
 
 
-                            t.clear();
+                            avGroupOrClass.clear();
                         }
                     }
                     else
@@ -501,7 +501,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 }
                 else
                 {
-                    t = GetClassNameFromSB((int)aoIf[1537]);
+                    avGroupOrClass = GetClassNameFromSB((int)aoIf[1537]);
 
 
                     m_dataRow = m_datatable.NewRow();
@@ -517,16 +517,16 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     m_dataRow["P_NODEID"] = (Int32)aoIf[1];
 
 
-                    if (t.size() > 0)
+                    if (avGroupOrClass.size() > 0)
                     {
-                        ao_Node = (AttrObject)t[0];
+                        aoGroupOrClass = (AttrObject)avGroupOrClass[0];
                         // The path cut is applied only when BreakByWhat is exactly 1. Other values
                         // other than 2 come here and use the uncut class path.
                         if (GroupSubLevel != 0 && BreakByWhat == 1)
                         {
                             int sIndex = 0;
                             int gIndex = 0;
-                            string gName = (string)ao_Node[36909];
+                            string gName = (string)aoGroupOrClass[36909];
 
                             if (gName == "Base")
                             {
@@ -542,7 +542,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 gName = gName.Substring(5) + "/";
                             }
 
-                            gName += (string)ao_Node[16];
+                            gName += (string)aoGroupOrClass[16];
 
                             for (int i = 0; i < GroupSubLevel; i++)
                             {
@@ -587,7 +587,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         }
                         else
                         {
-                            string gName = (string)ao_Node[36909];
+                            string gName = (string)aoGroupOrClass[36909];
 
                             if (gName == "Base")   // Delete "Base/"
                             {
@@ -600,11 +600,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                             if (GroupNamePos == 0)
                             {
-                                m_dataRow["P_GROUP_TITLE"] = (string)ao_Node[16];
+                                m_dataRow["P_GROUP_TITLE"] = (string)aoGroupOrClass[16];
                             }
                             else
                             {
-                                m_dataRow["P_GROUP_TITLE"] = gName + (string)ao_Node[16];
+                                m_dataRow["P_GROUP_TITLE"] = gName + (string)aoGroupOrClass[16];
                             }
                         }
                     }
@@ -616,7 +616,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
                     m_datatable.Rows.Add(m_dataRow);
 
-                    t.clear();
+                    avGroupOrClass.clear();
                 }
             }
 
@@ -703,7 +703,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 m_dataRow["P_UTIL"] = 1;
                                 m_dataRow["P_SEQUENCE"] = 0;
                                 m_dataRow["P_RESPONSE"] = 0;
-                                m_dataRow["P_HIDE"] = (bool)pTitleHide;
+                                m_dataRow["P_HIDE"] = pTitleHide;
                                 m_datatable.Rows.Add(m_dataRow);
                             }
                             // The flag is cleared even when PERF_SUM is off, but then the check
@@ -721,7 +721,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             m_dataRow["P_UTIL"] = 1;
                             m_dataRow["P_SEQUENCE"] = 0;
                             m_dataRow["P_RESPONSE"] = 0;
-                            m_dataRow["P_HIDE"] = (bool)pTitleHide;
+                            m_dataRow["P_HIDE"] = pTitleHide;
                             m_datatable.Rows.Add(m_dataRow);
                         }
 
@@ -770,7 +770,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 m_dataRow["P_UTIL"] = 0;
                                 m_dataRow["P_SEQUENCE"] = 1;
                                 m_dataRow["P_RESPONSE"] = 0;
-                                m_dataRow["P_HIDE"] = (bool)pTitleHide;
+                                m_dataRow["P_HIDE"] = pTitleHide;
                                 m_datatable.Rows.Add(m_dataRow);
                             }
 
@@ -799,7 +799,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 m_dataRow["P_UTIL"] = 0;
                                 m_dataRow["P_SEQUENCE"] = 0;
                                 m_dataRow["P_RESPONSE"] = 1;
-                                m_dataRow["P_HIDE"] = (bool)pTitleHide;
+                                m_dataRow["P_HIDE"] = pTitleHide;
                                 m_datatable.Rows.Add(m_dataRow);
                             }
                             pFlagGridresp = false;
@@ -815,7 +815,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                             m_dataRow["P_UTIL"] = 0;
                             m_dataRow["P_SEQUENCE"] = 0;
                             m_dataRow["P_RESPONSE"] = 1;
-                            m_dataRow["P_HIDE"] = (bool)pTitleHide;
+                            m_dataRow["P_HIDE"] = pTitleHide;
                             m_datatable.Rows.Add(m_dataRow);
                         }
                     }
