@@ -664,7 +664,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             int pIDLIST2i;
 
 
-            AttrVector av1 = new AttrVector();
+            AttrVector avPolls = new AttrVector();
             AttrGetFilter agnf = new AttrGetFilter();
             AttrCndFilter acnf = new AttrCndFilter();
             AttrGetFilter agscf = new AttrGetFilter();
@@ -681,11 +681,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 agnf.Props(1, 37120, 1330, 262, 8564, 1597, 1536);
                 acnf[1536].eq(Convert.ToInt32(pIDLIST2[pIDLIST2i]));
 
-                av1 = SB.get_objects(0, agnf, acnf);
+                avPolls = SB.get_objects(0, agnf, acnf);
 
 
 
-                foreach (AttrObject AOIndx in av1)
+                foreach (AttrObject AOIndx in avPolls)
                 {
                     if ((int)AOIndx[262] == 5 && (int)AOIndx[8564] != 1)
                     {
@@ -730,7 +730,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 }
 
 
-                foreach (AttrObject AOIndx in av1)
+                foreach (AttrObject AOIndx in avPolls)
                 {
                     if ((int)AOIndx[262] == 6
                         && (int)AOIndx[8564] == CV.POLLTYPE_OPERATIONAL)
@@ -754,17 +754,17 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         // Rows of 12536 are joined to 64 on 1041 and 261, with 261 not equal to
                         // 1573. accf keeps only rows whose 1621 matches this object.
                         agscf.join(1041, 261, tmp_agscf, 261, tmp_accf, true);
-                        AttrVector av3 = srv.get(agscf, accf);
+                        AttrVector avSequences = srv.get(agscf, accf);
 
 
                         if (ReportContent("SEQ", pParamList))
                         {
 
-                            foreach (AttrObject AOgroupName in av3)
+                            foreach (AttrObject AOSequence in avSequences)
                             {
                                 m_dataRow = m_datatable.NewRow();
                                 m_dataRow["P_NODE_TITLE"] = (string)AOIndx[37120];
-                                m_dataRow["P_TITLE"] = (string)AOgroupName[1330];
+                                m_dataRow["P_TITLE"] = (string)AOSequence[1330];
                                 m_dataRow["P_NODE_ID"] = (Int32)AOIndx[1536];
                                 m_dataRow["P_ID"] = (Int32)AOIndx[1];
                                 m_dataRow["P_UTIL"] = 0;
@@ -780,7 +780,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 }
 
 
-                foreach (AttrObject AOIndx in av1)
+                foreach (AttrObject AOIndx in avPolls)
                 {
                     if ((bool)AOIndx[1597])
                     {
@@ -905,9 +905,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                 ag.ObjectType = 8192;
                 ag.Props(16, 1329);
                 ac[1].eq(aNameID);
-                AttrVector av1 = srv.get(ag, ac);
+                AttrVector avNodes = srv.get(ag, ac);
 
-                foreach (AttrObject AOIndx in av1)
+                foreach (AttrObject AOIndx in avNodes)
                 {
                     m_dataRow = m_datatable.NewRow();
                     // A single id shows the node's name. Several ids show a fixed label, and each
