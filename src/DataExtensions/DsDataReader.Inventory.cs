@@ -275,8 +275,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
 
             // The AND comes after the class and group conditions are set, so it combines all of
-            // them with the exclusion. The user node scope is added to the result afterwards, at
-            // 271.
+            // them with the exclusion. The user node scope is added to the result afterwards.
             acfSb = acfSb.AND(OptNodeCnd);
 
 
@@ -296,7 +295,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
 
             NMDB.SBNode sbSnd = NMDB.SBNode.connect(srv);
             NMDB.SharedObjectFilter sotFs = sbSnd.create_ObjectFilter(acfSb);
-            // The index is ordered on 1330, and the duplicate check at 421 depends on this order.
+            // The index is ordered on 1330, and the duplicate check below depends on this order.
             NMDB.SharedObjectIndex sdxo = sotFs.create_ObjectIndex(1330, NCC.NM_OIX_ORDERD, NCC.NM_OIX_NATIVESORT);
 
             avResult = sdxo.get_objects(0, agf, acfSb);
