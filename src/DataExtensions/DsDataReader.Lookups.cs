@@ -740,11 +740,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
         private AttrVector CreateDateList(int iFrameMode)
         {
             AttrVector dates = new AttrVector();
-            DateTime start;
+            DateTime lastDay;
             DateTime actualEnd;
-            // Despite its name, end holds the start of the current frame. It begins at midnight of
-            // the start date, and endTime is the end date at 23:59:59.
-            DateTime end = new DateTime(this.StartTimeUtc.Year, this.StartTimeUtc.Month, this.StartTimeUtc.Day, 0, 0, 0);
+            // frameStart holds the start of the current frame. It begins at midnight of the start
+            // date, and endTime is the end date at 23:59:59.
+            DateTime frameStart = new DateTime(this.StartTimeUtc.Year, this.StartTimeUtc.Month, this.StartTimeUtc.Day, 0, 0, 0);
             DateTime endTime = new DateTime(this.EndTimeUtc.Year, this.EndTimeUtc.Month, this.EndTimeUtc.Day, 23, 59, 59);
             bool cont;
 
@@ -754,18 +754,18 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                     actualEnd = new DateTime(StartTimeUtc.Year, StartTimeUtc.Month, StartTimeUtc.Day, 23, 59, 59);
                     break;
                 case 1:
-                    start = end;
-                    start = start.AddDays(6);
+                    lastDay = frameStart;
+                    lastDay = lastDay.AddDays(6);
                     // end displayed as 23.07.05 - 30.07.05 must be 23.07.05 - 29.07.05
-                    actualEnd = new DateTime(start.Year, start.Month, start.Day, 23, 59, 59);
+                    actualEnd = new DateTime(lastDay.Year, lastDay.Month, lastDay.Day, 23, 59, 59);
                     break;
                 case 2:
-                    start = end;
+                    lastDay = frameStart;
                     // The month frame counts from the start day, not from the 1st. Example: a
                     // start on 15 Jan gives 15 Jan to 14 Feb.
-                    start = start.AddDays(DateTime.DaysInMonth(end.Year, this.StartTimeUtc.Month) - 1);
+                    lastDay = lastDay.AddDays(DateTime.DaysInMonth(frameStart.Year, this.StartTimeUtc.Month) - 1);
                     // end displayed as 01.01.05 - 01.02.05 must be 01.01.05 - 31.01.05
-                    actualEnd = new DateTime(start.Year, start.Month, start.Day, 23, 59, 59);
+                    actualEnd = new DateTime(lastDay.Year, lastDay.Month, lastDay.Day, 23, 59, 59);
                     break;
                 default:
                     actualEnd = new DateTime(StartTimeUtc.Year, StartTimeUtc.Month, StartTimeUtc.Day, 23, 59, 59);
@@ -781,38 +781,38 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             while (cont)
             {
                 AttrObject aoDate = new AttrObject();
-                aoDate[1041] = end;
+                aoDate[1041] = frameStart;
                 aoDate[1042] = actualEnd;
-                aoDate[1043] = end.DayOfWeek;
+                aoDate[1043] = frameStart.DayOfWeek;
                 aoDate[1044] = actualEnd.DayOfWeek;
-                aoDate[1045] = this.CalendarWeek(end);
+                aoDate[1045] = this.CalendarWeek(frameStart);
                 aoDate[1046] = this.CalendarWeek(actualEnd);
-                aoDate[1047] = end.Month;
+                aoDate[1047] = frameStart.Month;
                 aoDate[1048] = actualEnd.Month;
                 dates.push_back(aoDate);
 
                 switch (iFrameMode)
                 {
                     case 0:
-                        end = end.AddDays(1);
+                        frameStart = frameStart.AddDays(1);
                         actualEnd = actualEnd.AddDays(1);
                         break;
                     case 1:
-                        end = end.AddDays(7);
+                        frameStart = frameStart.AddDays(7);
                         actualEnd = actualEnd.AddDays(7);
                         break;
                     case 2:
                         // After the first month, frames align to whole calendar months measured
-                        // from the shifted start. The time of day is re-added by hand because end
-                        // is at midnight.
-                        end = end.AddMonths(1);
-                        actualEnd = end.AddDays(DateTime.DaysInMonth(end.Year, end.Month) - 1);
+                        // from the shifted start. The time of day is re-added by hand because
+                        // frameStart is at midnight.
+                        frameStart = frameStart.AddMonths(1);
+                        actualEnd = frameStart.AddDays(DateTime.DaysInMonth(frameStart.Year, frameStart.Month) - 1);
                         actualEnd = actualEnd.AddHours(23);
                         actualEnd = actualEnd.AddMinutes(59);
                         actualEnd = actualEnd.AddSeconds(59);
                         break;
                     default:
-                        end = end.AddDays(1);
+                        frameStart = frameStart.AddDays(1);
                         actualEnd = actualEnd.AddDays(1);
                         break;
                 }
