@@ -133,8 +133,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // This fixed day-first pattern with a 24-hour clock is the format the comparisons in
             // query WHERE clauses rely on. Changing it changes how stored date strings are
             // matched.
-            string sResult = dtValue.ToString("dd.MM.yyyy HH:mm:ss");
-            return sResult;
+            return dtValue.ToString("dd.MM.yyyy HH:mm:ss");
         }
 
         /// <summary>
@@ -378,9 +377,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             attrGetFilter.Props(16, 36909); // #name, #order
             attrCndFilter[1].eq(iClassID);              // #id
 
-            AttrVector vaGroup = classSb.get_objects(0, attrGetFilter, attrCndFilter);
+            AttrVector vaClass = classSb.get_objects(0, attrGetFilter, attrCndFilter);
 
-            return vaGroup;
+            return vaClass;
         }
 
         /// <summary>
@@ -439,8 +438,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // 0 fails.
             AttrObject attObj = (AttrObject)vectorAttr[0];
 
-            int iId = (int)attObj[1];
-            return iId;
+            return (int)attObj[1];
         }
 
         /// <summary>
@@ -594,9 +592,9 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // created, and the other rows appear only when their IDLIST parameter is not empty.
             for (int i = 0; i < 5; i++)
             {
-                string texplaceholder = "";
-                getRunParameter("IDLIST" + i, out texplaceholder, pParamList);
-                if (texplaceholder != "" || i == 0)
+                string sIdList = "";
+                getRunParameter("IDLIST" + i, out sIdList, pParamList);
+                if (sIdList != "" || i == 0)
                 {
                     m_dataRow = m_datatable.NewRow();
                     m_dataRow["P_PERIOD"] = sStartTime + " - " + sEndTime;
@@ -897,7 +895,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             // Get the user object id, this is for the user filter criteria in the ChangeHist query
             User user = getUserObject(this.iReportId);
 
-            string @id;
+            string id;
             string source;
             string status;
             string otype;
