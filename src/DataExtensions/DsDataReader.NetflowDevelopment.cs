@@ -464,8 +464,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
             AttrVector vectorNetflowRouterSumTime = srv.get(netflowRouterSumTimeListGetFilter, netflowRouterSumTimeListCondFilter);
             foreach (AttrObject row in vectorNetflowRouterSumTime)
             {
-                int iRouterSumTime = (int)row[(PropIndex_t)(AttrProp.eSysCatTimeSeconds)];
-                return iRouterSumTime;
+                return (int)row[(PropIndex_t)(AttrProp.eSysCatTimeSeconds)];
             }
             return 1;
         }
