@@ -102,8 +102,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         aggrMode = 1793;
                     }
 
-                    string workpercat = "";
-                    workpercat = getMOsP_NAME(((string)pollReferenceObject[1330]), ((string)pollReferenceObject[36969]));
+                    string moName = "";
+                    moName = getMOsP_NAME(((string)pollReferenceObject[1330]), ((string)pollReferenceObject[36969]));
 
                     foreach (AttrObject pArchItem in pArchSeries)
                     {
@@ -121,11 +121,11 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         // name alone.
                         if (iInitType == 2)
                         {
-                            m_dataRow["P_NAME"] = ((string)pollReferenceObject[37120]) + "," + workpercat;
+                            m_dataRow["P_NAME"] = ((string)pollReferenceObject[37120]) + "," + moName;
                         }
                         else
                         {
-                            m_dataRow["P_NAME"] = workpercat;
+                            m_dataRow["P_NAME"] = moName;
                         }
 
                         m_dataRow["P_ID"] = pollReferenceObject[1];
@@ -252,16 +252,16 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                         // UTIL
                         AttrObject perfIdObject = (AttrObject) pArchSeriesUtil[pArchKey];
 
-                        string workpercat = "";
-                        workpercat = getMOsP_NAME(((string)interfaceObject[1330]), ((string)interfaceObject[36969]));
+                        string moName = "";
+                        moName = getMOsP_NAME(((string)interfaceObject[1330]), ((string)interfaceObject[36969]));
 
                         if (iInitType == 2)
                         {
-                            m_dataRow["P_NAME"] = ((string)interfaceObject[37120]) + "," + workpercat;
+                            m_dataRow["P_NAME"] = ((string)interfaceObject[37120]) + "," + moName;
                         }
                         else
                         {
-                            m_dataRow["P_NAME"] = workpercat;
+                            m_dataRow["P_NAME"] = moName;
                         }
 
                         m_dataRow["P_ID"] = (Int32)interfaceObject[1];
@@ -449,8 +449,8 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                 is1Percentage = true;
                             }
 
-                            string workpercat = "";
-                            workpercat = getMOsP_NAME(((string)poll_object[1330]), ((string)poll_object[36969]));
+                            string moName = "";
+                            moName = getMOsP_NAME(((string)poll_object[1330]), ((string)poll_object[36969]));
 
                             int aggrMode;
                             AttrVector pArchSeriesUtil = getArchiveSeries(pollref, propref, out aggrMode, true);
@@ -495,7 +495,7 @@ namespace CALVENEX.RS.Extensions.DataExtensions
                                         m_dataRow["P_TIMESTAMP"] = currentTimeZone.ToLocalTime(dt_local);
 
                                         m_dataRow["P_NODENAME"] = (string)poll_object[37120];
-                                        m_dataRow["P_NAME"] = workpercat + (string)prop_object[16];
+                                        m_dataRow["P_NAME"] = moName + (string)prop_object[16];
                                         m_dataRow["P_PROPNAME"] = (string)prop_object[16];
                                         m_dataRow["P_PROPDESCR"] = (string)prop_object[17];
                                         // P_ID joins both parts with an underscore, for example
