@@ -43,7 +43,7 @@ namespace NMDB
 	}
 
 	/// <summary>
-	/// Object types of the database model read by DsDataReader.3.cs; the code always casts them to
+	/// Object types of the database model read by DsDataReader.SlmAndHealthDetail.cs; the code always casts them to
 	/// int.
 	/// </summary>
 	public enum ObjectType

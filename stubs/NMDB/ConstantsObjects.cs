@@ -7,7 +7,7 @@
 // choice of this stand-in.
 namespace NMDB
 {
-	/// <summary>Attributes of a poll in the poll buffer (the literal ids of DsDataReader.10.cs for the same queries).</summary>
+	/// <summary>Attributes of a poll in the poll buffer (the literal ids of DsDataReader.HistorySums.cs for the same queries).</summary>
 	public static class PollObject
 	{
 		public const int _ID = 1;
@@ -23,7 +23,7 @@ namespace NMDB
 
 		/// <summary>Value of _ACTIVE for an enabled poll.</summary>
 		public const int ACT_POLL = 2;
-		/// <summary>Value of _USEPOLLRESULT for the RPING sequence polls (RPING_OBJ, as DsDataReader.10.cs writes it).</summary>
+		/// <summary>Value of _USEPOLLRESULT for the RPING sequence polls (RPING_OBJ, as DsDataReader.HistorySums.cs writes it).</summary>
 		public const int USE_POLLRESULT = 6;
 	}
 
@@ -102,7 +102,7 @@ namespace NMDB
 
 	/// <summary>
 	/// Netflow attribute ids and join handles; the code always casts them to int. The values line up
-	/// with the literal ids that the netflow helpers of DsDataReader.10.cs and .12.cs use for the same
+	/// with the literal ids that the netflow helpers of DsDataReader.HistorySums.cs and .NetflowDevelopment.cs use for the same
 	/// rows (CompressRouterResult sums 13315 and groups by 1747 or 272).
 	/// </summary>
 	public enum NsAttributes

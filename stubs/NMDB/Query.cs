@@ -70,7 +70,7 @@ namespace NMDB
 		/// <summary>
 		/// Groups rows on the (AGGR)10 properties; a group row holds the keys and the aggregated properties. AGGR.SUM
 		/// and AGGR.MX both add a property up, keeping its type (Int64 stays Int64): the netflow reports take MX as
-		/// the group's total ("pre sum octets", DsDataReader.11.cs), add and subtract these totals and divide them
+		/// the group's total ("pre sum octets", DsDataReader.Netflow.cs), add and subtract these totals and divide them
 		/// by the router's summed seconds.
 		/// </summary>
 		private static List<AttrObject> Aggregate(List<AttrObject> rows, AttrGetFilter filter)

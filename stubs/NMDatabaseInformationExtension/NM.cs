@@ -1,6 +1,6 @@
 // Stand-in for the constants of NMDatabaseInformationExtension, the monitoring server's database information layer:
 // object types, property ids and values of the SLA / health tables (class NM and its nested enums) and the enums
-// that DsDataReader.3.cs names without a namespace. Ids that other code of the project reads with literal numbers
+// that DsDataReader.SlmAndHealthDetail.cs names without a namespace. Ids that other code of the project reads with literal numbers
 // keep those numbers (run parameters 9490 / 9636 / 16 / 1312, node 1 / 16 / 1330, group list 36910, time 1573,
 // property id 261); the rest are chosen once here.
 
@@ -128,7 +128,7 @@ namespace NMDatabaseInformationExtension
 	/// <summary>
 	/// The levels of an availability calculation (NMDB.CSlmAvail: CalcAvail, GetIds, GetPercentage), the numbers the
 	/// rest of the project passes literally: 0 everything, 1 SLA group, 2 node, 3 poll. POLL is the level of the
-	/// polled devices: DsDataReader.3.cs takes GetIds(POLL) as node ids, so it is the node level 2. POLLMO, whose ids
+	/// polled devices: DsDataReader.SlmAndHealthDetail.cs takes GetIds(POLL) as node ids, so it is the node level 2. POLLMO, whose ids
 	/// it looks up by id in the poll shared buffer, is the poll level 3.
 	/// </summary>
 	public enum object_Type_enum_Bsn
